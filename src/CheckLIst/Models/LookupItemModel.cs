@@ -1,0 +1,10 @@
+namespace Chicklist.Models
+{
+    public class LookupItemModel
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+
+        public override string ToString() => Name;
+    }
+}

@@ -1,0 +1,6 @@
+namespace Chicklist.Data;
+
+public enum LookupType
+{
+    SupervisionType
+}

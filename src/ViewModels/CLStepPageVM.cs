@@ -1,0 +1,7 @@
+namespace Chicklist.ViewModels;
+
+public enum CLStepInputMode
+{
+    Create,
+    Edit,
+}
