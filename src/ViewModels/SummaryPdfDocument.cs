@@ -144,9 +144,9 @@ namespace Chicklist.ViewModels
                     // 첫 번째 행: 감리업무종류구분
                     table.Cell().ColumnSpan(2).Element(HeaderStyle).Text("감리업무 종류구분");
                     string status;
-                    if (_project?.SupervisionTypeId.HasValue == true)
+                    if (_project != null)
                     {
-                        switch (_project.SupervisionTypeId.Value)
+                        switch (_project.SupervisionTypeId)
                         {
                             case 1: status = "비상주감리"; break;
                             case 2: status = "상주감리"; break;

@@ -10,8 +10,6 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.Data.Sqlite;
 using Chicklist.Models;
 using Chicklist.Data;
-using Chicklist.Services;
-using Chicklist.Utils;
 
 namespace Chicklist.ViewModels
 {

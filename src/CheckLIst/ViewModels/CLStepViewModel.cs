@@ -12,8 +12,6 @@ using QuestPDF.Fluent;
 using QuestPDF.Infrastructure;
 using Chicklist.Data;
 using Chicklist.Models;
-using Chicklist.Services;
-using Chicklist.Views;
 
 namespace Chicklist.ViewModels
 {

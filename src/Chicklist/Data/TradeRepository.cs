@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using Chicklist.Models;
 using Chicklist.ViewModels;
-using Chicklist.Views;
 using System.Collections.ObjectModel;
 
 namespace Chicklist.Data
@@ -1075,7 +1074,7 @@ WHERE t.ProjectId = @pId
             }
             return dongs;
         }
-        public List<ChecklistItemTrade> GetMasterItemsForSelect(int supervisionTypeId, int disciplineId, int? subDisciplineId)
+        public List<ChecklistItemTrade> GetMasterItemsForSelect(int supervisionTypeId, int disciplineId, int? subDisciplineId = null)
         {
             var items = new List<ChecklistItemTrade>();
             using (var conn = new SqliteConnection(_connectionString))

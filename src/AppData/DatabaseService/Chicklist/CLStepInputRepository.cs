@@ -2,7 +2,6 @@ using System;
 using System.Dynamic;
 using System.Linq;
 using System.Windows;
-using Chicklist.Helpers;
 using Chicklist.Models;
 using Microsoft.Data.Sqlite;
 

@@ -1,5 +1,4 @@
 using System;
-using Chicklist.Helpers;
 using Chicklist.Models;
 using Microsoft.Data.Sqlite;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.IO;
 using Chicklist.Data;
 using Chicklist.Models;
-using Chicklist.Views;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using QuestPDF.Fluent;
