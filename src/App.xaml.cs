@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Chicklist
+{
+    public partial class App : Application
+    {
+    }
+}
