@@ -190,7 +190,6 @@ namespace Chicklist.ViewModels
                 return;
 
             int cId = CurrentContractor.ContractorId;
-            _repository.SoftDeleteDisciplineManager(cId);
             _repository.SoftDeleteContractor(cId);
 
             Contractors.Clear();

@@ -113,11 +113,12 @@ namespace Chicklist.ViewModels
             if (CustomMessageBox.Show($"'{SelectedDong.DongName}' 동을 삭제하시겠습니까?", "삭제 확인", CustomMessageBox.MessageBoxType.Confirm))
             {
                 SelectedDong.IsDeleted = 1;
-                _repo.SaveDongList(CurrentProject.ProjectId, CurrentProject.Dongs);
+                if (CurrentProject.ProjectId > 0) _repo.SaveDongList(CurrentProject.ProjectId, CurrentProject.Dongs);
                 
                 // ⭐ 삭제 후 선택 해제
                 SelectedDong = null;
                 UpdateDongCount();
+                RequestRefreshDongs?.Invoke();
             }
         }
 
