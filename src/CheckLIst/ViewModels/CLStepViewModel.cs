@@ -392,7 +392,9 @@ namespace Chicklist.ViewModels
                         !DateTime.TryParse(periodParts[1].Trim(), out var end))
                         continue;
 
-                    _repo.DeleteCLStepsByStageAndPeriod(_projectId, key.StageId, start, end);
+                    // 그룹 키의 동 이름으로 DongId 확인 (같은 단계·기간의 다른 동은 삭제하지 않음)
+                    int dongId = StepItems.First(x => x.DongName == key.DongName && x.StageId == key.StageId && x.PeriodRange == key.PeriodRange).DongId;
+                    _repo.DeleteCLStepsByStageAndPeriod(_projectId, key.StageId, start, end, dongId);
                 }
                 LoadStepItems(); // 화면 갱신
             }

@@ -88,6 +88,7 @@ namespace Chicklist.Data
                                 ChecklistItemStepId = reader.GetInt32(reader.GetOrdinal("ChecklistItemStepId")),
 
                                 DocumentNumber = reader.IsDBNull(reader.GetOrdinal("DocumentNumber")) ? null : reader.GetString(reader.GetOrdinal("DocumentNumber")),
+                                DocumentSeq = reader.IsDBNull(reader.GetOrdinal("DocumentSeq")) ? 0 : reader.GetInt32(reader.GetOrdinal("DocumentSeq")),
                                 IssuedDate = reader.IsDBNull(reader.GetOrdinal("IssuedDate")) ? null : reader.GetString(reader.GetOrdinal("IssuedDate")),
                                 PeriodStart = reader.IsDBNull(reader.GetOrdinal("PeriodStart")) ? DateTime.MinValue : DateTime.Parse(reader.GetString(reader.GetOrdinal("PeriodStart"))),
                                 PeriodEnd = reader.IsDBNull(reader.GetOrdinal("PeriodEnd")) ? DateTime.MinValue : DateTime.Parse(reader.GetString(reader.GetOrdinal("PeriodEnd"))),
@@ -106,7 +107,7 @@ namespace Chicklist.Data
             return list;
         }
 
-        public List<CLStep> GetCLStepsByStageAndPeriod(int projectId, int stageId, DateTime periodStart, DateTime periodEnd)
+        public List<CLStep> GetCLStepsByStageAndPeriod(int projectId, int stageId, DateTime periodStart, DateTime periodEnd, int dongId)
         {
             var list = new List<CLStep>();
 
@@ -132,6 +133,7 @@ namespace Chicklist.Data
           AND c.StageId = @StageId
           AND c.PeriodStart = @PeriodStart
           AND c.PeriodEnd = @PeriodEnd
+          AND c.DongId = @DongId
           AND c.IsDeleted = 0
         ORDER BY cis.ItemId;"; // 🔹 정렬 기준 ItemId
 
@@ -141,6 +143,7 @@ namespace Chicklist.Data
                     cmd.Parameters.AddWithValue("@StageId", stageId);
                     cmd.Parameters.AddWithValue("@PeriodStart", periodStart.ToString("yyyy-MM-dd"));
                     cmd.Parameters.AddWithValue("@PeriodEnd", periodEnd.ToString("yyyy-MM-dd"));
+                    cmd.Parameters.AddWithValue("@DongId", dongId);
 
                     using (var reader = cmd.ExecuteReader())
                     {
@@ -225,7 +228,7 @@ namespace Chicklist.Data
             }
         }
 
-        public void DeleteCLStepsByStageAndPeriod(int projectId, int stageId, DateTime periodStart, DateTime periodEnd)
+        public void DeleteCLStepsByStageAndPeriod(int projectId, int stageId, DateTime periodStart, DateTime periodEnd, int dongId)
         {
             using (var conn = new SqliteConnection(ConnectionString))
             {
@@ -239,6 +242,7 @@ namespace Chicklist.Data
                   AND StageId = @StageId
                   AND PeriodStart = @PeriodStart
                   AND PeriodEnd = @PeriodEnd
+                  AND DongId = @DongId
                   AND IsDeleted = 0;";
                 using (var cmd = new SqliteCommand(sql, conn))
                 {
@@ -246,6 +250,7 @@ namespace Chicklist.Data
                     cmd.Parameters.AddWithValue("@StageId", stageId);
                     cmd.Parameters.AddWithValue("@PeriodStart", periodStart.ToString("yyyy-MM-dd"));
                     cmd.Parameters.AddWithValue("@PeriodEnd", periodEnd.ToString("yyyy-MM-dd"));
+                    cmd.Parameters.AddWithValue("@DongId", dongId);
                     cmd.Parameters.AddWithValue("@ModifiedDate", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
                     cmd.ExecuteNonQuery();
                 }

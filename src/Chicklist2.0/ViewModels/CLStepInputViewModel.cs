@@ -246,7 +246,7 @@ namespace Chicklist.ViewModels
 
             StepItems.Clear();
 
-            var clSteps = _repo.GetCLStepsByStageAndPeriod(_projectId, StageId, PeriodStart.Value, PeriodEnd.Value);
+            var clSteps = _repo.GetCLStepsByStageAndPeriod(_projectId, StageId, PeriodStart.Value, PeriodEnd.Value, _dongId);
             if (!clSteps.Any())
                 return;
 
@@ -390,9 +390,9 @@ namespace Chicklist.ViewModels
                     return;
                 }
 
-                if (_mode == CLStepInputMode.Edit && _originalPeriodStart.HasValue && _originalPeriodEnd.HasValue)
+                if (_originalPeriodStart.HasValue && _originalPeriodEnd.HasValue)
                 {
-                    _repo.DeleteCLStepsByStageAndPeriod(_projectId, StageId, _originalPeriodStart.Value, _originalPeriodEnd.Value);
+                    _repo.DeleteCLStepsByStageAndPeriod(_projectId, StageId, _originalPeriodStart.Value, _originalPeriodEnd.Value, _dongId);
                 }
 
                 foreach (var item in items)
@@ -440,7 +440,7 @@ namespace Chicklist.ViewModels
 
             try
             {
-                _repo.DeleteCLStepsByStageAndPeriod(_projectId, StageId, PeriodStart!.Value, PeriodEnd!.Value);
+                _repo.DeleteCLStepsByStageAndPeriod(_projectId, StageId, PeriodStart!.Value, PeriodEnd!.Value, _dongId);
                 CustomMessageBox.Show("삭제되었습니다.", "알림");
                 CloseAction?.Invoke();
             }
