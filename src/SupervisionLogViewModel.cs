@@ -184,10 +184,8 @@ namespace Chicklist.ViewModels
                     _currentProject.ProjectId, 
                     _currentProject.ProjectName)
                 { Owner = GetActiveWindow() };
-                if (editWin.ShowDialog() == true) 
-                {
-                    hasChanges = true;
-                }
+                editWin.ShowDialog();
+                hasChanges = true; // 수정 창은 저장 후에도 닫히지 않아 DialogResult 가 없으므로, 닫힌 뒤 늘 DB에서 다시 읽는다
             }
 
             if (hasChanges)

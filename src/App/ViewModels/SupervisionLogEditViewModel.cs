@@ -127,7 +127,7 @@ namespace Chicklist.ViewModels
 
         private bool SaveLogAndTrades()
         {
-            using var conn = new SqliteConnection("Data Source=checklist.db");
+            using var conn = new SqliteConnection(DatabaseHelper.Instance.ConnectionString);
             conn.Open();
             using var trans = conn.BeginTransaction();
             try
