@@ -44,6 +44,15 @@ namespace Chicklist.Data
                 }
                 catch (Exception) { /* ignore */ }
             }
+            else
+            {
+                // 배포된 DB가 없으면 스키마 스크립트로 새로 만든다
+                using var conn = new SqliteConnection($"Data Source={targetDbPath}");
+                conn.Open();
+                using var cmd = conn.CreateCommand();
+                cmd.CommandText = File.ReadAllText(Path.Combine(exeFolder, "Chicklist.Data", "schema.sql"));
+                cmd.ExecuteNonQuery();
+            }
         }
 
         public static DateTime? GetDateValue(object dbValue)
@@ -308,6 +317,7 @@ namespace Chicklist.Data
         {
             foreach (var item in items)
             {
+                if (item.IsDeleted != 0 && item.WeatherId == 0) continue; // 추가 후 삭제한 항목은 저장하지 않음
                 if (item.IsDeleted != 0 && item.WeatherId != 0)
                 {
                     using var cmdDel = conn.CreateCommand();

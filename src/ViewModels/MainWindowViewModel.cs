@@ -206,7 +206,7 @@ namespace Chicklist.ViewModels
                 }
 
                 var discDA = new DisciplineSupervisorDataAccess();
-                var discList = discDA.GetDisciplineSupervisorsByProjectId(SelectedProject.ProjectId);
+                var discList = discDA.GetDisciplineSupervisorsByProjectId(SelectedProject.ProjectId).Where(d => !d.IsDeleted).ToList();
 
                 var contactDA = new ContractorRepository();
                 var contractors = contactDA.GetContractorsByProject(SelectedProject.ProjectId);

@@ -219,7 +219,7 @@ namespace Chicklist.ViewModels
                     // 점검기간
                     table.Cell().Element(HeaderStyle).Text("점검기간");
                     string period = $"{_project?.ContractPeriodStart?.ToString("yyyy. MM. dd.")} ~ {_project?.ContractPeriodEnd?.ToString("yyyy. MM. dd.")}";
-                    table.Cell().ColumnSpan(4).Element(ValueStyle2).AlignMiddle().AlignCenter().Text($"{period} ( {_project?.ContractPeriodDaysFormatted ?? "  "} 일간)");
+                    table.Cell().ColumnSpan(4).Element(ValueStyle2).AlignMiddle().AlignCenter().Text($"{period} ( {_project?.ContractPeriodDays.ToString() ?? "  "} 일간)");
                 });
 
                 // [섹션 3] 시공자 관계
