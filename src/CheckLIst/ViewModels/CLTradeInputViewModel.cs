@@ -126,6 +126,8 @@ namespace Chicklist.ViewModels
                 }
 
                 LoadPersonComboBoxes(_projectId);
+                this.SelectedManager = first.ManagerName;
+                this.SelectedAssistant = first.AssistantName;
                 InitializeFilters();
             }
         }

@@ -173,7 +173,8 @@ SELECT
     t.ContractorInspectionDate, -- 23 [점검일]
     t.SupervisorInspectionDate, -- 24 [점검일]
     t.DisciplineManagerName,    -- 25 [공종별시공책임자 성함]
-    t.DisciplineSupervisorName  -- 26 [건축사보 성함]
+    t.DisciplineSupervisorName, -- 26 [건축사보 성함]
+    t.DocumentSeq               -- 27
 FROM CLTrade t
 JOIN ChecklistItemTrade ct ON t.ChecklistItemTradeId = ct.ItemId
 LEFT JOIN MainDiscipline m ON ct.MainDisciplineId = m.MainDisciplineId
@@ -230,8 +231,9 @@ WHERE t.ProjectId = @pId
                                 // [수정된 안전한 매핑 - 인덱스 순서대로 매칭]
                                 ContractorCheckDate = r.IsDBNull(23) ? "" : r.GetString(23),
                                 SupervisorCheckDate = r.IsDBNull(24) ? "" : r.GetString(24),
-                                ContractorResponsiblePerson = r.IsDBNull(25) ? "" : r.GetString(25),
-                                TotalSupervisorName = r.IsDBNull(26) ? "" : r.GetString(26)
+                                ManagerName = r.IsDBNull(25) ? "" : r.GetString(25),
+                                AssistantName = r.IsDBNull(26) ? "" : r.GetString(26),
+                                DocumentSeq = r.IsDBNull(27) ? 0 : r.GetInt32(27)
                             });
                         }
                     }
@@ -1480,7 +1482,7 @@ ORDER BY sl.IssuedDate DESC;";
                         string prefix = "ARCH";
                         using (var cmdP = new SqliteCommand("SELECT DocumentNumberPrefix FROM Setup LIMIT 1", conn, trans))
                         {
-                            prefix = cmdP.ExecuteScalar()?.ToString() ?? "ARCH";
+                            prefix = cmdP.ExecuteScalar()?.ToString() ?? "NON";
                         }
 
                         // 2. 날짜순(IssuedDate ASC)으로 정렬하여 대상 일지 목록 추출
