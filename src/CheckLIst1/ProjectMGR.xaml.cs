@@ -66,6 +66,7 @@ namespace Chicklist
         {
             // Resources에서 ViewSource를 찾아서 새로고침(Refresh)
             var cvs = this.Resources["ActiveDongs"] as CollectionViewSource;
+            (cvs?.View as System.ComponentModel.IEditableCollectionView)?.CommitEdit(); // 편집 중인 행이 있으면 Refresh 가 예외를 던지므로 먼저 확정
             cvs?.View.Refresh();
         }
 

@@ -233,8 +233,8 @@ namespace Chicklist.ViewModels
             }
             else
             {
-                ActiveDisciplineSupervisors.Remove(SelectedDisciplineSupervisor);
                 AllDisciplineSupervisors.Remove(SelectedDisciplineSupervisor);
+                ActiveDisciplineSupervisors.Remove(SelectedDisciplineSupervisor);
             }
 
             SelectedDisciplineSupervisor = null;
