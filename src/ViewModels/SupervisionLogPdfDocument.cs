@@ -115,7 +115,7 @@ namespace Chicklist.ViewModels
                             {
                                 c.Item().AlignCenter().Text("공종 및 세부공정");
                                 var parts = new List<string>();
-                                if (!string.IsNullOrWhiteSpace(item.BuildingName)) parts.Add($"{item.BuildingName}동");
+                                if (!string.IsNullOrWhiteSpace(item.BuildingName)) parts.Add(item.BuildingName.EndsWith("동") ? item.BuildingName : $"{item.BuildingName}동");
                                 if (!string.IsNullOrWhiteSpace(item.FloorInfo)) parts.Add($"{item.FloorInfo}층");
                                 if (!string.IsNullOrWhiteSpace(item.Location)) parts.Add(item.Location);
                                 string loc = string.Join(" / ", parts);

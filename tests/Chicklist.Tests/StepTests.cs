@@ -159,9 +159,10 @@ namespace Chicklist.Tests
         [InlineData("Both")]
         public void ReportHoldsProjectStagesAndDetails(string reportType)
         {
-            var (pid, dongA, _) = NewProject("단계보고서현장");
+            var (pid, dongA, dongB) = NewProject("단계보고서현장");
             SaveGroup(pid, dongA, 1, "2024-07-01", "2024-07-05", "DOC-단계-001", 1);
             SaveGroup(pid, dongA, 3, "2024-07-06", "2024-07-31", "DOC-단계-002", 2, result: 2, action: "보완");
+            SaveGroup(pid, dongB, 1, "2024-07-01", "2024-07-05", "DOC-단계-003", 3); // 같은 단계·기간의 다른 동
 
             // CLStepViewModel.ExecuteActualPrint 순서
             QuestPDF.Settings.License = LicenseType.Community;
@@ -179,11 +180,20 @@ namespace Chicklist.Tests
             Assert.Contains("공사완료단계", text);
             Assert.Contains(data[0].ReviewDetail.Replace(" ", ""), text);
             Assert.Contains(data[^1].ReviewDetail.Replace(" ", ""), text);
-            if (reportType != "Checklist") Assert.Contains("단계별감리체크리스트대장", text);
+            if (reportType != "Checklist")
+            {
+                Assert.Contains("단계별감리체크리스트대장", text);
+                // 대장: 동마다 (기간, 세부 단계) 한 줄씩
+                int categories = data.Where(x => x.DongId == dongA && x.StageId == 1).Select(x => x.ReviewCategory).Distinct().Count();
+                Assert.Equal(2 * categories, text.Split("2024.07.01~2024.07.05").Length - 1);
+            }
             if (reportType != "Log")
             {
                 Assert.Contains("단계보고서현장", text);
-                Assert.Contains("DOC-단계-002", text);
+                Assert.All(new[] { "DOC-단계-001", "DOC-단계-002", "DOC-단계-003" }, n => Assert.Contains(n, text));
+                // 체크리스트: 동·기간 그룹마다 한 장, 항목은 한 번씩
+                string detail = data[0].ReviewDetail.Replace(" ", "");
+                Assert.All(text.Split("단계별감리업무CheckList").Skip(1), page => Assert.True(page.Split(detail).Length <= 2));
             }
         }
     }

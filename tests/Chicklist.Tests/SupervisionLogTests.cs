@@ -25,7 +25,7 @@ namespace Chicklist.Tests
             var projects = new ProjectRepository();
             var project = new ProjectModel { ProjectName = name, SupervisionTypeId = 2 };
             projects.SaveProject(project);
-            var dongs = new ObservableCollection<DongInfoModel> { new DongInfoModel { DongName = "101", GroundFloors = 5 } };
+            var dongs = new ObservableCollection<DongInfoModel> { new DongInfoModel { DongName = "101동", GroundFloors = 5 } };
             projects.SaveDongList(project.ProjectId, dongs);
             return (project, dongs[0].DongId);
         }
@@ -129,7 +129,7 @@ namespace Chicklist.Tests
             Assert.Equal(new[] { a.DisciplineName, b.DisciplineName }.OrderBy(n => n), log1.DisciplineName.Split(", ").OrderBy(n => n));
             Assert.Equal("3", log1.FloorInfo);
             Assert.Equal("거실", log1.Location);
-            Assert.Equal("101", log1.BuildingName);
+            Assert.Equal("101동", log1.BuildingName);
             var linked = _repo.GetLinkedTrades(log1.LogId);
             Assert.Equal(day1.OrderBy(i => i), linked.Select(t => t.CLTradeId).OrderBy(i => i));
             Assert.Equal(a.ReviewDetail, linked.Single(t => t.CLTradeId == day1[0]).CheckResult);
@@ -203,6 +203,7 @@ namespace Chicklist.Tests
                 Assert.Contains($"지적처리{i + 1}번", pages[i]);
                 Assert.Contains($"사용자점검{i + 1}번", pages[i]);
                 Assert.Contains(items[i].DocumentNumber, pages[i]);
+                Assert.Contains("(101동/3층/거실)", pages[i]);
                 string detail = string.Concat((i == 0 ? a : b).ReviewDetail.Where(c => !char.IsWhiteSpace(c)));
                 Assert.Contains(detail[..10], pages[i]);
             }

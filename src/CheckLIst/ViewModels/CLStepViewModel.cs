@@ -364,6 +364,7 @@ namespace Chicklist.ViewModels
                         var inputWindow = new CLStepInput(vm) { Owner = GetActiveWindow() };
                         vm.CloseAction = () => inputWindow.Close();
                         inputWindow.ShowDialog();
+                        LoadStepItems(); // 창이 닫힌 후 새로고침
                     }
                 }
                 catch (Exception ex)

@@ -96,7 +96,7 @@ namespace Chicklist.ViewModels
                     header.Cell().Element(HeaderStyle).Text("주요 업무 내용").SemiBold().AlignCenter();
                 });
 
-                var grouped = _data.GroupBy(x => new { x.PeriodStart, x.PeriodEnd, x.ReviewCategory }).ToList();
+                var grouped = _data.GroupBy(x => new { x.DongId, x.PeriodStart, x.PeriodEnd, x.ReviewCategory }).ToList();
                 int count = 1;
 
                 foreach (var group in grouped)
@@ -161,7 +161,7 @@ namespace Chicklist.ViewModels
         }
         private void ComposeChecklist(PageDescriptor page)
         {
-            var periodGroups = _data.GroupBy(x => new { x.PeriodStart, x.PeriodEnd }).ToList();
+            var periodGroups = _data.GroupBy(x => new { x.DongId, x.PeriodStart, x.PeriodEnd }).ToList();
 
             // 상단 헤더(Header)는 두지 않고, 푸터(Footer)만 둡니다.
             if (_showPageNum)
