@@ -4,7 +4,6 @@ using Chicklist.Models;
 using Chicklist.ViewModels;
 using QuestPDF.Fluent;
 using QuestPDF.Infrastructure;
-using UglyToad.PdfPig;
 using Xunit;
 
 namespace Chicklist.Tests
@@ -172,9 +171,7 @@ namespace Chicklist.Tests
             new StepPdfDocument(data, _repo.GetProjectById(pid), reportType, true, true,
                                 _repo.GetChiefSupervisorName(pid), _repo.GetDisciplineSupervisorName(pid), "굴림").GeneratePdf(path);
 
-            string text;
-            using (var pdf = PdfDocument.Open(path))
-                text = string.Concat(pdf.GetPages().Select(p => p.Text)).Replace(" ", "");
+            string text = PdfText.Read(path);
 
             Assert.Contains("공사전단계", text);
             Assert.Contains("공사완료단계", text);

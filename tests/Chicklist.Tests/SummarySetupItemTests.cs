@@ -3,7 +3,6 @@ using Chicklist.Models;
 using Chicklist.ViewModels;
 using Microsoft.Data.Sqlite;
 using QuestPDF.Fluent;
-using UglyToad.PdfPig;
 using Xunit;
 
 namespace Chicklist.Tests
@@ -17,12 +16,6 @@ namespace Chicklist.Tests
             using var cmd = conn.CreateCommand();
             cmd.CommandText = sql;
             return cmd.ExecuteScalar();
-        }
-
-        private static string PdfText(string path)
-        {
-            using var pdf = PdfDocument.Open(path);
-            return string.Concat(pdf.GetPages().Select(p => p.Text)).Replace(" ", "");
         }
 
         // J15: 저장한 프로젝트·감리자·건축사보·시공자·관리자를 Print 와 같은 순서로 읽어 총괄표 PDF 에 쓴다.
@@ -56,7 +49,7 @@ namespace Chicklist.Tests
 
             string path = Path.Combine(Path.GetTempPath(), $"Summary_{pid}_{Guid.NewGuid():N}.pdf");
             new SummaryPdfDocument(project, sup, discList, cont, managers, fontName).GeneratePdf(path);
-            string text = PdfText(path);
+            string text = PdfText.Read(path);
             File.Delete(path);
 
             foreach (var expected in new[] { "총괄표시험현장", "2024-77", "상주감리", "한빛건축", "감리-101", "김총괄", "이건축", "박구조",

@@ -3,7 +3,6 @@ using Chicklist.Data;
 using Chicklist.Models;
 using Chicklist.ViewModels;
 using QuestPDF.Fluent;
-using UglyToad.PdfPig;
 using Xunit;
 
 namespace Chicklist.Tests
@@ -130,8 +129,7 @@ namespace Chicklist.Tests
             {
                 string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pdf");
                 write(path);
-                using var pdf = PdfDocument.Open(path);
-                return string.Concat(pdf.GetPages().Select(pg => pg.Text)).Replace(" ", "");
+                return PdfText.Read(path);
             }
 
             string log = Text(path => Doc("Log").GeneratePdf(path));
