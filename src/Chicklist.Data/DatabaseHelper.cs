@@ -47,11 +47,21 @@ namespace Chicklist.Data
             else
             {
                 // 배포된 DB가 없으면 스키마 스크립트로 새로 만든다
-                using var conn = new SqliteConnection($"Data Source={targetDbPath}");
-                conn.Open();
-                using var cmd = conn.CreateCommand();
-                cmd.CommandText = File.ReadAllText(Path.Combine(exeFolder, "Chicklist.Data", "schema.sql"));
-                cmd.ExecuteNonQuery();
+                try
+                {
+                    using var conn = new SqliteConnection($"Data Source={targetDbPath}");
+                    conn.Open();
+                    using var cmd = conn.CreateCommand();
+                    cmd.CommandText = File.ReadAllText(Path.Combine(exeFolder, "Chicklist.Data", "schema.sql"));
+                    cmd.ExecuteNonQuery();
+                }
+                catch
+                {
+                    // 만들다 만 파일이 남으면 다음 실행에서 스키마를 다시 만들지 않으므로 지운다
+                    SqliteConnection.ClearAllPools();
+                    File.Delete(targetDbPath);
+                    throw;
+                }
             }
         }
 

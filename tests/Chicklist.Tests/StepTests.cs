@@ -75,6 +75,14 @@ namespace Chicklist.Tests
                 Assert.Equal("보완 요청", x.ActionRequired);
             });
             Assert.Equal(items.Select(i => i.ReviewDetail).OrderBy(s => s), listed.Select(x => x.ReviewDetail).OrderBy(s => s));
+
+            // 기간 없이 저장된 행(InsertCLStep 은 빈 문자열로 쓴다)도 목록을 깨뜨리지 않는다.
+            _repo.InsertCLStep(new CLStep
+            {
+                ProjectId = pid, DongId = dongA, SupervisionTypeId = 1, StageId = 1, WorkTypeId = 1,
+                ChecklistItemStepId = items[0].ItemId, IsCompliant = 1
+            });
+            Assert.Equal(items.Count + 1, _repo.GetCLStepItems(pid).Count);
         }
 
         // J10: 그룹을 다시 읽고, 문서번호를 정리하고, 삭제한다.

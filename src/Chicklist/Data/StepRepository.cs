@@ -42,7 +42,7 @@ namespace Chicklist.Data
                 {
                     cmd.Parameters.AddWithValue("@ProjectId", projectId);
                     var result = cmd.ExecuteScalar();
-                    supervisionTypeId = result == null ? 0 : Convert.ToInt32(result);
+                    supervisionTypeId = result == null || result == DBNull.Value ? 0 : Convert.ToInt32(result);
                 }
 
                 // ChecklistItemStepId로 연결하여 ReviewCategory, ReviewDetail 가져오기
@@ -90,8 +90,8 @@ namespace Chicklist.Data
                                 DocumentNumber = reader.IsDBNull(reader.GetOrdinal("DocumentNumber")) ? null : reader.GetString(reader.GetOrdinal("DocumentNumber")),
                                 DocumentSeq = reader.IsDBNull(reader.GetOrdinal("DocumentSeq")) ? 0 : reader.GetInt32(reader.GetOrdinal("DocumentSeq")),
                                 IssuedDate = reader.IsDBNull(reader.GetOrdinal("IssuedDate")) ? null : reader.GetString(reader.GetOrdinal("IssuedDate")),
-                                PeriodStart = reader.IsDBNull(reader.GetOrdinal("PeriodStart")) ? DateTime.MinValue : DateTime.Parse(reader.GetString(reader.GetOrdinal("PeriodStart"))),
-                                PeriodEnd = reader.IsDBNull(reader.GetOrdinal("PeriodEnd")) ? DateTime.MinValue : DateTime.Parse(reader.GetString(reader.GetOrdinal("PeriodEnd"))),
+                                PeriodStart = reader.IsDBNull(reader.GetOrdinal("PeriodStart")) || reader.GetString(reader.GetOrdinal("PeriodStart")) == "" ? DateTime.MinValue : DateTime.Parse(reader.GetString(reader.GetOrdinal("PeriodStart"))),
+                                PeriodEnd = reader.IsDBNull(reader.GetOrdinal("PeriodEnd")) || reader.GetString(reader.GetOrdinal("PeriodEnd")) == "" ? DateTime.MinValue : DateTime.Parse(reader.GetString(reader.GetOrdinal("PeriodEnd"))),
 
                                 IsCompliant = reader.IsDBNull(reader.GetOrdinal("IsCompliant")) ? 0 : reader.GetInt32(reader.GetOrdinal("IsCompliant")),
                                 ActionRequired = reader.IsDBNull(reader.GetOrdinal("ActionRequired")) ? null : reader.GetString(reader.GetOrdinal("ActionRequired")),
@@ -361,7 +361,7 @@ namespace Chicklist.Data
                                 TotalArea = reader.IsDBNull(reader.GetOrdinal("TotalArea")) ? "" : reader.GetString(reader.GetOrdinal("TotalArea")),
                                 Floors = reader.IsDBNull(reader.GetOrdinal("Floors")) ? "" : reader.GetString(reader.GetOrdinal("Floors")),
                                 MainPurpose = reader.IsDBNull(reader.GetOrdinal("MainPurpose")) ? "" : reader.GetString(reader.GetOrdinal("MainPurpose")),
-                                SupervisionTypeId = reader.GetInt32(reader.GetOrdinal("SupervisionTypeId")),
+                                SupervisionTypeId = reader.IsDBNull(reader.GetOrdinal("SupervisionTypeId")) ? 0 : reader.GetInt32(reader.GetOrdinal("SupervisionTypeId")),
                                 MainStructure = reader.IsDBNull(reader.GetOrdinal("MainStructure")) ? "" : reader.GetString(reader.GetOrdinal("MainStructure")),
                                 PermitDate = ParseNullableDate(reader, "PermitDate"),
                                 StartDate = ParseNullableDate(reader, "StartDate"),

@@ -85,7 +85,7 @@ namespace Chicklist.Data
                                     Location = GetStringSafe(reader, 6),
                                     DisciplineName = GetStringSafe(reader, 7),
                                     ItemId = reader.GetInt32(8),
-                                    ResultStatus = reader.GetInt32(9),
+                                    ResultStatus = reader.IsDBNull(9) ? null : reader.GetInt32(9),
                                     DocumentNumber = GetStringSafe(reader, 10),
                                     Remark = GetStringSafe(reader, 11),
                                     ReviewDetail = GetStringSafe(reader, 12),
@@ -211,7 +211,7 @@ WHERE t.ProjectId = @pId
                                 Location = r.IsDBNull(5) ? "" : r.GetString(5),
                                 DisciplineName = r.IsDBNull(6) ? "" : r.GetString(6),
                                 ItemId = r.GetInt32(7),
-                                ResultStatus = r.GetInt32(8),
+                                ResultStatus = r.IsDBNull(8) ? null : r.GetInt32(8),
                                 DocumentNumber = r.IsDBNull(9) ? "" : r.GetString(9),
                                 Remark = r.IsDBNull(10) ? "" : r.GetString(10),
                                 StandardReference = r.IsDBNull(11) ? "" : r.GetString(11),
@@ -491,6 +491,7 @@ WHERE t.ProjectId = @pId
             if (items == null || !items.Any()) return false;
 
             string today = DateTime.Now.ToString("yyyy-MM-dd");
+            var newItems = items.Where(i => i.CLTradeId == null || i.CLTradeId <= 0).ToList(); // 롤백되면 새 ID를 되돌린다
 
             using (var conn = new SqliteConnection(_connectionString))
             {
@@ -599,6 +600,7 @@ WHERE t.ProjectId = @pId
                     catch (Exception)
                     {
                         trans.Rollback();
+                        foreach (var item in newItems) item.CLTradeId = null;
                         return false;
                     }
                 }
@@ -705,7 +707,7 @@ WHERE t.ProjectId = @pId
                                     IssuedDate = reader.GetString(0),
                                     DisciplineId = reader.GetInt32(1),
                                     DisciplineName = reader.GetString(2),
-                                    SubDisciplineId = reader.GetInt32(3),
+                                    SubDisciplineId = reader.IsDBNull(3) ? 0 : reader.GetInt32(3),
                                     SubDisciplineName = reader.GetString(4),
                                     ItemCount = reader.GetInt32(5),
                                     TradeIdList = reader.GetString(6).Split(',').Select(id => int.Parse(id)).ToList()
@@ -1143,7 +1145,7 @@ WHERE ci.SupervisionTypeId = @svId
                 {
                     cmd.Parameters.AddWithValue("@pId", projectId);
                     var result = cmd.ExecuteScalar();
-                    return result != null ? Convert.ToInt32(result) : 0;
+                    return result != null && result != DBNull.Value ? Convert.ToInt32(result) : 0;
                 }
             }
         }

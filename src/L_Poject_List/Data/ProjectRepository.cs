@@ -261,7 +261,7 @@ namespace Chicklist.Data
                     TotalArea = reader["TotalArea"]?.ToString() ?? "",
                     Floors = reader["Floors"]?.ToString() ?? "",
                     MainPurpose = reader["MainPurpose"]?.ToString() ?? "",
-                    SupervisionTypeId = Convert.ToInt32(reader["SupervisionTypeId"]),
+                    SupervisionTypeId = reader.IsDBNull(reader.GetOrdinal("SupervisionTypeId")) ? 0 : Convert.ToInt32(reader["SupervisionTypeId"]),
                     MainStructure = reader["MainStructure"]?.ToString() ?? "",
                     PermitDate = DatabaseHelper.GetDateValue(reader["PermitDate"]),
                     StartDate = DatabaseHelper.GetDateValue(reader["StartDate"]),
