@@ -89,7 +89,7 @@ namespace Chicklist.ViewModels
                     WeatherList.Add(w);
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex) { CustomMessageBox.Show("날씨 목록 로드 중 오류가 발생했습니다.\n" + ex.Message, "로드 오류"); }
         }
 
         private void LoadSupervisionLogs()

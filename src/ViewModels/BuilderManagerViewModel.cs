@@ -170,7 +170,7 @@ namespace Chicklist.ViewModels
             // ! DisciplineManagers 저장
             foreach (var mgr in Contractors)
             {
-                mgr.ContractorId = CurrentContractor.ContractorId;
+                if (mgr.ContractorId == 0) mgr.ContractorId = CurrentContractor.ContractorId;
                 _repository.SaveDisciplineManager(mgr);
             }
 

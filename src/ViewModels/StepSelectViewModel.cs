@@ -96,7 +96,7 @@ namespace Chicklist.ViewModels
             }
             catch (Exception ex)
             {
-                Console.WriteLine("단계 로드 오류: " + ex.Message);
+                CustomMessageBox.Show($"단계 목록을 불러오는 중 오류가 발생했습니다.\n{ex.Message}", "오류", icon: CustomMessageBox.MessageBoxType.Warning);
             }
         }
 

@@ -164,7 +164,7 @@ namespace Chicklist.ViewModels
                     int dsCount = Math.Max(_disciplineSupervisors.Count, 3);
                     
                     // ==== [처음 감리자] ====
-                    table.Cell().RowSpan((uint)(4 + dsCount)).Element(CategoryStyle).Text("감리자");
+                    table.Cell().RowSpan((uint)(3 + dsCount)).Element(CategoryStyle).Text("감리자");
                     table.Cell().Element(HeaderStyle).Text("감리자");
                     table.Cell().ColumnSpan(2).Element(ValueStyle2).Column(col => 
                     {

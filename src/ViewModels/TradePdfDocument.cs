@@ -201,13 +201,13 @@ namespace Chicklist.ViewModels
                                 string currCat = item.ContentCategoryName ?? "-";
                                 bool isBasicWork = (currWork == "기본업무");
 
-                                if (i == 0 || items[i-1].WorkTypeName != currWork) {
+                                if (i == 0 || (items[i-1].WorkTypeName ?? "기본업무") != currWork) {
                                     uint workRowSpan = 0;
                                     for (int k = i; k < items.Count; k++) { if ((items[k].WorkTypeName ?? "기본업무") != currWork) break; workRowSpan++; }
                                     table.Cell().RowSpan(workRowSpan).Element(DataStyle).AlignCenter().Text(isBasicWork ? "기본\n업무" : "기본외\n업무").FontSize(isBasicWork ? 9 : 9).LetterSpacing(-0.1f); 
                                 }
 
-                                if (i == 0 || items[i-1].ContentCategoryName != currCat || items[i-1].WorkTypeName != currWork) {
+                                if (i == 0 || (items[i-1].ContentCategoryName ?? "-") != currCat || (items[i-1].WorkTypeName ?? "기본업무") != currWork) {
                                     uint catRowSpan = 0;
                                     for (int k = i; k < items.Count; k++) {
                                         if ((items[k].ContentCategoryName ?? "-") != currCat) break;

@@ -16,6 +16,7 @@ namespace Chicklist.ViewModels
     public partial class SupervisionLogEditViewModel : ObservableObject
     {
         private readonly int _projectId;
+        private bool _loadFailed; // 연계/사용자 목록을 못 읽으면 저장이 기존 사용자 지적을 지우지 않도록 막는다
 
         [ObservableProperty] 
         private LogItemModel _log;
@@ -89,7 +90,11 @@ namespace Chicklist.ViewModels
                 var userList = _repo.GetUserTrades(Log.LogId);
                 foreach (var u in userList) UserCLTrades.Add(u);
             }
-            catch (Exception ex) { Console.WriteLine("Data Load Error: " + ex.Message); }
+            catch (Exception ex)
+            {
+                _loadFailed = true;
+                CustomMessageBox.Show("연계 항목을 불러오지 못했습니다. 이 창에서는 저장할 수 없습니다.\n" + ex.Message, "로드 오류", CustomMessageBox.MessageBoxType.Warning);
+            }
         }
 
         private void LoadDefaultSupervisors()
@@ -111,6 +116,11 @@ namespace Chicklist.ViewModels
         [RelayCommand]
         private void Save(Window window)
         {
+            if (_loadFailed)
+            {
+                CustomMessageBox.Show("연계 항목을 불러오지 못해 저장할 수 없습니다. 창을 다시 열어 주세요.", "저장 불가", CustomMessageBox.MessageBoxType.Warning);
+                return;
+            }
             try
             {
                 if (SaveLogAndTrades())

@@ -113,7 +113,7 @@ namespace Chicklist.ViewModels
                 LoadProjectManagerInfo();
                 LoadStepItems();
             }
-            catch (Exception) { }
+            catch (Exception) { throw; } // 여는 쪽(MainWindowViewModel.CheckListStep)이 오류를 알리고 창을 열지 않는다
         }
         private void LoadProjectManagerInfo()
         {

@@ -111,9 +111,9 @@ namespace Chicklist.ViewModels
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // 에러 처리 무시
+                CustomMessageBox.Show($"감리자 정보를 불러오는 중 오류가 발생했습니다:\n{ex.Message}", "오류", CustomMessageBox.MessageBoxType.Warning);
             }
         }
 

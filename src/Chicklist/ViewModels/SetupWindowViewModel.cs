@@ -116,12 +116,11 @@ namespace Chicklist.ViewModels
 
             if (dlg.ShowDialog() == true)
             {
-                SignFileName = dlg.FileName;
-
                 //파일 선택시 만 이미지 바이트 생성
                 try
                 {
-                    _currentSetup.SignatureImage = File.ReadAllBytes(SignFileName);
+                    _currentSetup.SignatureImage = File.ReadAllBytes(dlg.FileName);
+                    SignFileName = dlg.FileName; // 읽은 뒤에만 이름을 바꿔 이름과 이미지가 어긋나지 않게 한다
 
                     _currentSetup.SignatureImageUpdatedAt = DateTime.Now;
                 }

@@ -202,6 +202,22 @@ namespace Chicklist.ViewModels
                 return;
             }
 
+            // 최상위 공종 이름 목록으로 공종/세부공종 결정
+            var topNames = TradeTreeItems.Select(x => x.Name).ToList();
+            foreach (var trade in selectedTrades)
+            {
+                if (topNames.Contains(trade.ParentName!))
+                {
+                    trade.FinalDiscipline = trade.Name;
+                    trade.FinalSubDiscipline = "";
+                }
+                else
+                {
+                    trade.FinalDiscipline = trade.ParentName;
+                    trade.FinalSubDiscipline = trade.Name;
+                }
+            }
+
             // 문서번호 채번 로직
             string documentNumber = "";
             int documentSeq = 0;
@@ -218,22 +234,6 @@ namespace Chicklist.ViewModels
                 
                 // 사용자의 Prefix와 순번을 조합하고 공종명을 매핑
                 documentNumber = $"{prefix}-{discName}-{documentSeq:D3}";
-            }
-
-            // 최상위 공종 이름 목록으로 공종/세부공종 결정
-            var topNames = TradeTreeItems.Select(x => x.Name).ToList();
-            foreach (var trade in selectedTrades)
-            {
-                if (topNames.Contains(trade.ParentName!))
-                {
-                    trade.FinalDiscipline = trade.Name;
-                    trade.FinalSubDiscipline = "";
-                }
-                else
-                {
-                    trade.FinalDiscipline = trade.ParentName;
-                    trade.FinalSubDiscipline = trade.Name;
-                }
             }
 
             var entryWin = new CLTradeInput(new TradeInputParameter

@@ -440,7 +440,7 @@ namespace Chicklist.ViewModels
 
             try
             {
-                _repo.DeleteCLStepsByStageAndPeriod(_projectId, StageId, PeriodStart!.Value, PeriodEnd!.Value, _dongId);
+                _repo.DeleteCLStepsByStageAndPeriod(_projectId, StageId, _originalPeriodStart!.Value, _originalPeriodEnd!.Value, _dongId);
                 CustomMessageBox.Show("삭제되었습니다.", "알림");
                 CloseAction?.Invoke();
             }
