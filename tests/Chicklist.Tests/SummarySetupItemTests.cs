@@ -9,15 +9,6 @@ namespace Chicklist.Tests
 {
     public class SummarySetupItemTests
     {
-        private static object Sql(string sql)
-        {
-            using var conn = new SqliteConnection(DatabaseHelper.Instance.ConnectionString);
-            conn.Open();
-            using var cmd = conn.CreateCommand();
-            cmd.CommandText = sql;
-            return cmd.ExecuteScalar();
-        }
-
         // J15: 저장한 프로젝트·감리자·건축사보·시공자·관리자를 Print 와 같은 순서로 읽어 총괄표 PDF 에 쓴다.
         [Fact]
         public void SummaryPdfHoldsProjectSupervisorsAndContractor()
@@ -63,7 +54,7 @@ namespace Chicklist.Tests
         {
             var repo = new SetupRepository();
             var before = repo.LoadSetup();
-            Sql("DELETE FROM Setup;");
+            TestDatabase.Sql("DELETE FROM Setup;");
             try
             {
                 Assert.Null(repo.LoadSetup());
@@ -95,11 +86,11 @@ namespace Chicklist.Tests
                 Assert.Equal((1, "HB", "sign.png"), (loaded.UseDocumentNumber, loaded.DocumentNumberPrefix, loaded.SignatureFileName));
                 Assert.Equal(new byte[] { 9, 8 }, loaded.SignatureImage);
                 Assert.Equal(new DateTime(2024, 5, 1), loaded.SignatureImageUpdatedAt);
-                Assert.Equal(1L, Sql("SELECT COUNT(*) FROM Setup;"));
+                Assert.Equal(1L, TestDatabase.Sql("SELECT COUNT(*) FROM Setup;"));
             }
             finally
             {
-                Sql("DELETE FROM Setup;");
+                TestDatabase.Sql("DELETE FROM Setup;");
                 if (before != null) { before.SetupId = 0; repo.SaveSetup(before); }
             }
         }
@@ -150,9 +141,9 @@ namespace Chicklist.Tests
             Assert.DoesNotContain(weathers, w => w.WeatherId == loadedDropped.WeatherId);
 
             // 시험 행 정리
-            Sql($"DELETE FROM ChecklistItemStep WHERE ItemId = {loadedStep.ItemId};");
-            Sql($"DELETE FROM ChecklistItemTrade WHERE ItemId = {loadedTrade.ItemId};");
-            Sql($"DELETE FROM WeatherInfo WHERE WeatherId = {loadedKept.WeatherId};");
+            TestDatabase.Sql($"DELETE FROM ChecklistItemStep WHERE ItemId = {loadedStep.ItemId};");
+            TestDatabase.Sql($"DELETE FROM ChecklistItemTrade WHERE ItemId = {loadedTrade.ItemId};");
+            TestDatabase.Sql($"DELETE FROM WeatherInfo WHERE WeatherId = {loadedKept.WeatherId};");
         }
 
         // 추가한 뒤 저장 전에 삭제한 날씨는 저장하지 않는다.

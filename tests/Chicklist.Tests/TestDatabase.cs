@@ -1,4 +1,6 @@
 using System.Runtime.CompilerServices;
+using Chicklist.Data;
+using Microsoft.Data.Sqlite;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -15,6 +17,16 @@ namespace Chicklist.Tests
             string folder = Path.Combine(Path.GetTempPath(), "chicklist-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
+        }
+
+        // 프로그램의 데이터베이스에 SQL 한 문장을 직접 실행한다.
+        internal static object Sql(string sql)
+        {
+            using var conn = new SqliteConnection(DatabaseHelper.Instance.ConnectionString);
+            conn.Open();
+            using var cmd = conn.CreateCommand();
+            cmd.CommandText = sql;
+            return cmd.ExecuteScalar();
         }
     }
 }

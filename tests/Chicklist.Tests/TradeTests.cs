@@ -79,17 +79,9 @@ namespace Chicklist.Tests
 
             // 일지 연동 중 실패해 롤백된 저장을 다시 누르면 행이 실제로 들어간다 (새 ID가 남아 있으면 없는 행을 갱신한다).
             var retried = NewGroup(p, dong, "가설공사", null, "2025-03-11", seq + 1);
-            void Exec(string sql)
-            {
-                using var conn = new Microsoft.Data.Sqlite.SqliteConnection(DatabaseHelper.Instance.ConnectionString);
-                conn.Open();
-                using var cmd = conn.CreateCommand();
-                cmd.CommandText = sql;
-                cmd.ExecuteNonQuery();
-            }
-            Exec("CREATE TRIGGER FailLogInsert BEFORE INSERT ON SupervisionLog BEGIN SELECT RAISE(ABORT, 'log'); END");
+            TestDatabase.Sql("CREATE TRIGGER FailLogInsert BEFORE INSERT ON SupervisionLog BEGIN SELECT RAISE(ABORT, 'log'); END");
             try { Assert.False(_repo.SaveTradeWithLogTransaction(retried, true)); }
-            finally { Exec("DROP TRIGGER FailLogInsert"); }
+            finally { TestDatabase.Sql("DROP TRIGGER FailLogInsert"); }
             Assert.True(_repo.SaveTradeWithLogTransaction(retried, true));
             Assert.Equal(4, _repo.GetTradeItemsByProjectId(p.ProjectId).Count);
         }

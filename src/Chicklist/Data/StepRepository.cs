@@ -90,8 +90,8 @@ namespace Chicklist.Data
                                 DocumentNumber = reader.IsDBNull(reader.GetOrdinal("DocumentNumber")) ? null : reader.GetString(reader.GetOrdinal("DocumentNumber")),
                                 DocumentSeq = reader.IsDBNull(reader.GetOrdinal("DocumentSeq")) ? 0 : reader.GetInt32(reader.GetOrdinal("DocumentSeq")),
                                 IssuedDate = reader.IsDBNull(reader.GetOrdinal("IssuedDate")) ? null : reader.GetString(reader.GetOrdinal("IssuedDate")),
-                                PeriodStart = reader.IsDBNull(reader.GetOrdinal("PeriodStart")) || reader.GetString(reader.GetOrdinal("PeriodStart")) == "" ? DateTime.MinValue : DateTime.Parse(reader.GetString(reader.GetOrdinal("PeriodStart"))),
-                                PeriodEnd = reader.IsDBNull(reader.GetOrdinal("PeriodEnd")) || reader.GetString(reader.GetOrdinal("PeriodEnd")) == "" ? DateTime.MinValue : DateTime.Parse(reader.GetString(reader.GetOrdinal("PeriodEnd"))),
+                                PeriodStart = ParseNullableDate(reader, "PeriodStart") ?? DateTime.MinValue,
+                                PeriodEnd = ParseNullableDate(reader, "PeriodEnd") ?? DateTime.MinValue,
 
                                 IsCompliant = reader.IsDBNull(reader.GetOrdinal("IsCompliant")) ? 0 : reader.GetInt32(reader.GetOrdinal("IsCompliant")),
                                 ActionRequired = reader.IsDBNull(reader.GetOrdinal("ActionRequired")) ? null : reader.GetString(reader.GetOrdinal("ActionRequired")),
