@@ -52,7 +52,7 @@ namespace Chicklist.Data
                     using var conn = new SqliteConnection($"Data Source={targetDbPath}");
                     conn.Open();
                     using var cmd = conn.CreateCommand();
-                    cmd.CommandText = File.ReadAllText(Path.Combine(exeFolder, "Chicklist.Data", "schema.sql"));
+                    cmd.CommandText = File.ReadAllText(Path.Combine(exeFolder, "Data", "schema.sql"));
                     cmd.ExecuteNonQuery();
                 }
                 catch
