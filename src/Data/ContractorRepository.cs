@@ -17,7 +17,7 @@ namespace Chicklist.Data
                 : connectionString;
         }
 
-        // ✅ 主承攬人與專業主管相關
+        // 主承攬人與專業主管相關
         public List<ContractorModel> GetContractorsByProject(int projectId)
         {
             var list = new List<ContractorModel>();
@@ -104,8 +104,8 @@ namespace Chicklist.Data
             cmd.Parameters.AddWithValue("@name", contractor.ContractorName ?? "");
             cmd.Parameters.AddWithValue("@reg", contractor.RegistrationNumber ?? "");
             cmd.Parameters.AddWithValue("@resp", contractor.ResponsiblePerson ?? "");
-            cmd.Parameters.AddWithValue("@start", DatabaseHelper.SetDateValue(contractor.InspectionStartDate) ?? (object)DBNull.Value);
-            cmd.Parameters.AddWithValue("@end", DatabaseHelper.SetDateValue(contractor.InspectionEndDate) ?? (object)DBNull.Value);
+            cmd.Parameters.AddWithValue("@start", DatabaseHelper.SetDateValue(contractor.InspectionStartDate) ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@end", DatabaseHelper.SetDateValue(contractor.InspectionEndDate) ?? DBNull.Value);
             cmd.Parameters.AddWithValue("@deleted", (contractor.IsDeleted != 0) ? 1 : 0);
 
             if (contractor.Id == 0)
@@ -155,8 +155,8 @@ namespace Chicklist.Data
             cmd.Parameters.AddWithValue("@disc", manager.DisciplineName ?? "");
             cmd.Parameters.AddWithValue("@name", manager.ManagerName ?? "");
             cmd.Parameters.AddWithValue("@lic", manager.LicenseNumber ?? "");
-            cmd.Parameters.AddWithValue("@start", DatabaseHelper.SetDateValue(manager.ParticipationStartDate) ?? (object)DBNull.Value);
-            cmd.Parameters.AddWithValue("@end", DatabaseHelper.SetDateValue(manager.ParticipationEndDate) ?? (object)DBNull.Value);
+            cmd.Parameters.AddWithValue("@start", DatabaseHelper.SetDateValue(manager.ParticipationStartDate) ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@end", DatabaseHelper.SetDateValue(manager.ParticipationEndDate) ?? DBNull.Value);
             cmd.Parameters.AddWithValue("@deleted", (manager.IsDeleted != 0) ? 1 : 0);
 
             if (manager.Id == 0)

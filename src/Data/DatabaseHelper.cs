@@ -70,7 +70,7 @@ namespace Chicklist.Data
             if (dbValue == DBNull.Value || dbValue == null || string.IsNullOrWhiteSpace(dbValue.ToString()))
                 return null;
             string sVal = dbValue.ToString().Trim();
-            string[] formats = { SqliteDateFormat, SqliteDateFormat };
+            string[] formats = { SqliteDateFormat };
             if (DateTime.TryParseExact(sVal, formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime date))
                 return date;
             return null;

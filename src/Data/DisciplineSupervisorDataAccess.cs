@@ -155,8 +155,7 @@ SELECT last_insert_rowid();
                                     insertCmd.Parameters.Add("@StartDate", SqliteType.Text).Value = DatabaseHelper.SetDateValue(m.SupervisionStartDate);
                                     insertCmd.Parameters.Add("@EndDate", SqliteType.Text).Value = DatabaseHelper.SetDateValue(m.SupervisionEndDate);
 
-                                    var idObj = insertCmd.ExecuteScalar();
-                                    m.Id = Convert.ToInt32(idObj);
+                                    m.Id = Convert.ToInt32(insertCmd.ExecuteScalar());
                                 }
                             }
 

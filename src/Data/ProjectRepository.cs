@@ -249,7 +249,7 @@ namespace Chicklist.Data
                 using SqliteDataReader reader = cmd.ExecuteReader();
                 if (!reader.Read()) return null;
 
-                ProjectModel project = new ProjectModel
+                return new ProjectModel
                 {
                     ProjectId = reader.GetInt32(reader.GetOrdinal("ProjectId")),
                     ProjectName = reader["ProjectName"]?.ToString() ?? "",
@@ -275,8 +275,6 @@ namespace Chicklist.Data
                     Status = reader["Status"]?.ToString() ?? "",
                     Dongs = LoadDongs(projectId)
                 };
-
-                return project;
             }
             catch (Exception)
             {

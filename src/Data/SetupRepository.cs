@@ -35,7 +35,7 @@ namespace Chicklist.Data
                 using var reader = cmd.ExecuteReader();
                 if (reader.Read())
                 {
-                    var setup = new SetupModel
+                    return new SetupModel
                     {
                         SetupId = reader.GetInt32(reader.GetOrdinal(Columns.SetupId)),
                         SupervisorName = reader.IsDBNull(reader.GetOrdinal(Columns.SupervisorName)) ? "" : reader.GetString(reader.GetOrdinal(Columns.SupervisorName)),
@@ -60,7 +60,6 @@ namespace Chicklist.Data
                             ? DatabaseHelper.GetDateValue(reader[Columns.UpdatedAt])
                             : (DateTime?)null
                     };
-                    return setup;
                 }
                 return null;
             }
@@ -125,7 +124,7 @@ namespace Chicklist.Data
                         SELECT last_insert_rowid();
                     ";
                     cmd.Parameters.AddWithValue("@created", DatabaseHelper.SetDateValue(DateTime.Now));
-                    setup.SetupId = Convert.ToInt32((long)cmd.ExecuteScalar());
+                    setup.SetupId = Convert.ToInt32(cmd.ExecuteScalar());
                 }
 
                 tx.Commit();

@@ -11,7 +11,7 @@ namespace Chicklist.Data
     {
         public string ConnectionString { get; }
 
-        // 🔹 DatabaseHelper의 연결 문자열을 기본값으로 사용하도록 수정
+        // DatabaseHelper의 연결 문자열을 기본값으로 사용
         public StepRepository(string connectionString = null)
         {
             // 싱글톤 헬퍼에서 정적인 연결 문자열을 가져옵니다.
@@ -28,7 +28,7 @@ namespace Chicklist.Data
             }
         }
 
-        // 🔹 프로젝트에 해당하는 구체적인 CLStep 검색기 
+        // 프로젝트에 해당하는 구체적인 CLStep 검색기 
         public List<StepItem> GetCLStepItems(int projectId)
         {
             var list = new List<StepItem>();
@@ -50,13 +50,13 @@ namespace Chicklist.Data
         SELECT 
             c.*, 
             sn.StageName AS StageName,
-            d.DongName,           -- 🔹 DongInfo 테이블에서 동 이름 가져오기
+            d.DongName,           -- DongInfo 테이블에서 동 이름 가져오기
             cis.ReviewCategory, 
             cis.ReviewDetail
         FROM CLStep c
         LEFT JOIN ChecklistItemStep cis ON c.ChecklistItemStepId = cis.ItemId
         LEFT JOIN StageName sn ON c.StageId = sn.Id
-        LEFT JOIN DongInfo d ON c.DongId = d.DongId -- 🔹 실제 테이블명 'DongInfo' 사용
+        LEFT JOIN DongInfo d ON c.DongId = d.DongId -- 실제 테이블명 'DongInfo' 사용
         WHERE c.ProjectId = @ProjectId
           AND c.SupervisionTypeId = @SupervisionTypeId
           AND c.IsDeleted = 0
@@ -76,7 +76,7 @@ namespace Chicklist.Data
                                 CLStepId = reader.GetInt32(reader.GetOrdinal("CLStepId")),
                                 ProjectId = reader.GetInt32(reader.GetOrdinal("ProjectId")),
 
-                                // 🔹 DongId도 reader에서 읽도록 수정
+                                // DongId도 reader에서 읽는다
                                 DongId = reader.IsDBNull(reader.GetOrdinal("DongId")) ? 0 : reader.GetInt32(reader.GetOrdinal("DongId")),
                                 DongName = reader.IsDBNull(reader.GetOrdinal("DongName")) ? "미지정" : reader.GetString(reader.GetOrdinal("DongName")),
 
@@ -96,7 +96,7 @@ namespace Chicklist.Data
                                 IsCompliant = reader.IsDBNull(reader.GetOrdinal("IsCompliant")) ? 0 : reader.GetInt32(reader.GetOrdinal("IsCompliant")),
                                 ActionRequired = reader.IsDBNull(reader.GetOrdinal("ActionRequired")) ? null : reader.GetString(reader.GetOrdinal("ActionRequired")),
 
-                                // 🔹 ChecklistItemStep에서 조인된 값 할당
+                                // ChecklistItemStep에서 조인된 값 할당
                                 ReviewCategory = reader.IsDBNull(reader.GetOrdinal("ReviewCategory")) ? null : reader.GetString(reader.GetOrdinal("ReviewCategory")),
                                 ReviewDetail = reader.IsDBNull(reader.GetOrdinal("ReviewDetail")) ? null : reader.GetString(reader.GetOrdinal("ReviewDetail"))
                             });
@@ -115,12 +115,12 @@ namespace Chicklist.Data
             {
                 conn.Open();
 
-                // 🔹 SQL 수정: DongInfo 테이블 조인 및 정렬 변경
+                // DongInfo 테이블 조인 및 정렬
                 var sql = @"
         SELECT 
             c.*, 
             sn.StageName, 
-            d.DongName,           -- 🔹 추가
+            d.DongName,
             wt.WorkType AS WorkTypeName,
             cis.ReviewCategory, 
             cis.ReviewDetail
@@ -128,14 +128,14 @@ namespace Chicklist.Data
         LEFT JOIN ChecklistItemStep cis ON c.ChecklistItemStepId = cis.ItemId
         LEFT JOIN StageName sn ON c.StageId = sn.Id
         LEFT JOIN WorkType wt ON c.WorkTypeId = wt.Id
-        LEFT JOIN DongInfo d ON c.DongId = d.DongId -- 🔹 JOIN 'DongInfo' 추가
+        LEFT JOIN DongInfo d ON c.DongId = d.DongId
         WHERE c.ProjectId = @ProjectId
           AND c.StageId = @StageId
           AND c.PeriodStart = @PeriodStart
           AND c.PeriodEnd = @PeriodEnd
           AND c.DongId = @DongId
           AND c.IsDeleted = 0
-        ORDER BY cis.ItemId;"; // 🔹 정렬 기준 ItemId
+        ORDER BY cis.ItemId;"; // 정렬 기준 ItemId
 
                 using (var cmd = new SqliteCommand(sql, conn))
                 {
@@ -154,7 +154,7 @@ namespace Chicklist.Data
                                 CLStepId = reader.GetInt32(reader.GetOrdinal("CLStepId")),
                                 ProjectId = reader.GetInt32(reader.GetOrdinal("ProjectId")),
 
-                                // 🔹 DongId 데이터 읽기 추가
+                                // DongId 데이터 읽기
                                 DongId = reader.IsDBNull(reader.GetOrdinal("DongId")) ? 0 : reader.GetInt32(reader.GetOrdinal("DongId")),
                                 DongName = reader.IsDBNull(reader.GetOrdinal("DongName")) ? "미지정" : reader.GetString(reader.GetOrdinal("DongName")),
 
@@ -280,7 +280,7 @@ namespace Chicklist.Data
             {
                 conn.Open();
 
-                // 🔹 [핵심] Seq 순서대로(DocumentSeq DESC) 목록을 볼 때, 
+                // Seq 순서대로(DocumentSeq DESC) 목록을 볼 때, 
                 // "지정번호(DocumentNumber)"는 DocumentSeq 순서대로 흘러가는 기준축이 됩니다.
                 // 따라서 현재 시간(CreatedDate)이 아니라 가장 높은 Seq를 가진 행의 번호를 가져와야 합니다.
                 // 빈 문자열이 아닌(의미있는) 마지막 번호를 찾습니다.
@@ -335,7 +335,7 @@ namespace Chicklist.Data
             }
         }
 
-        // 추가: 프로젝트 부가정보를 가져오는 메서드
+        // 프로젝트 부가정보를 가져오는 메서드
         public ProjectModel GetProjectById(int projectId)
         {
             using (var conn = new SqliteConnection(ConnectionString))
@@ -431,7 +431,7 @@ namespace Chicklist.Data
             using (var conn = new SqliteConnection(ConnectionString))
             {
                 conn.Open();
-                // ✅ 테이블명을 DisciplineSupervisors로, 컬럼명을 SupervisorName으로 수정
+                // DisciplineSupervisors 테이블의 SupervisorName 조회
                 string sql = @"
         SELECT SupervisorName 
         FROM DisciplineSupervisors 

@@ -40,9 +40,6 @@ namespace Chicklist.Data
                         {
                             if (reader.Read())
                             {
-                                DateTime? dbSupStart = DatabaseHelper.GetDateValue(reader["SupervisionStartDate"]);
-                                DateTime? dbSupEnd = DatabaseHelper.GetDateValue(reader["SupervisionEndDate"]);
-
                                 supervisor = new SupervisorsModel
                                 {
                                     Id = reader.GetInt32(reader.GetOrdinal("Id")),
@@ -50,8 +47,8 @@ namespace Chicklist.Data
                                     SupervisorName = reader.IsDBNull(reader.GetOrdinal("SupervisorName")) ? string.Empty : reader.GetString(reader.GetOrdinal("SupervisorName")),
                                     LicenseNumber = reader.IsDBNull(reader.GetOrdinal("LicenseNumber")) ? string.Empty : reader.GetString(reader.GetOrdinal("LicenseNumber")),
                                     ResponsiblePerson = reader.IsDBNull(reader.GetOrdinal("ResponsiblePerson")) ? string.Empty : reader.GetString(reader.GetOrdinal("ResponsiblePerson")),
-                                    SupervisionStartDate = dbSupStart,
-                                    SupervisionEndDate = dbSupEnd
+                                    SupervisionStartDate = DatabaseHelper.GetDateValue(reader["SupervisionStartDate"]),
+                                    SupervisionEndDate = DatabaseHelper.GetDateValue(reader["SupervisionEndDate"])
                                 };
                             }
                         }

@@ -32,7 +32,7 @@ namespace Chicklist.Data
         {
             var items = new List<TradeItemModel>();
 
-            // [수정] m.MiddleDisciplineName 대신 m.MainDisciplineName을 사용합니다.
+            // m.MiddleDisciplineName 대신 m.MainDisciplineName을 사용합니다.
             string sql = @"
                 SELECT 
                     t.CLTradeId, t.ProjectId, t.DongId, d.DongName, t.IssuedDate,           
@@ -92,7 +92,7 @@ namespace Chicklist.Data
                                     WorkTypeName = GetStringSafe(reader, 13),
                                     ContentCategoryName = GetStringSafe(reader, 14),
 
-                                    // [수정] 인덱스 15번의 필드명을 MainDisciplineName으로 정확히 매칭
+                                    // 인덱스 15번의 필드명을 MainDisciplineName으로 정확히 매칭
                                     MainDisciplineName = GetStringSafe(reader, 15),
 
                                     StandardReference = GetStringSafe(reader, 16),
@@ -138,7 +138,7 @@ namespace Chicklist.Data
             }
         }
 
-        // [수정] 수정 시 필요한 모든 상세 정보(점검일자, 책임자 등)를 함께 조회하도록 보강
+        // 수정 시 필요한 모든 상세 정보(점검일자, 책임자 등)를 함께 조회하도록 보강
         public List<TradeItemModel> GetExistingTradeData(int pId, string date, int dId, string disciplineName)
         {
             var list = new List<TradeItemModel>();
@@ -228,7 +228,7 @@ WHERE t.ProjectId = @pId
                                 SubDisciplineName = r.IsDBNull(21) ? "" : r.GetString(21),
                                 SubDisciplineId = r.IsDBNull(22) ? 0 : r.GetInt32(22),
 
-                                // [수정된 안전한 매핑 - 인덱스 순서대로 매칭]
+                                // 안전한 매핑 - 인덱스 순서대로 매칭
                                 ContractorCheckDate = r.IsDBNull(23) ? "" : r.GetString(23),
                                 SupervisorCheckDate = r.IsDBNull(24) ? "" : r.GetString(24),
                                 ManagerName = r.IsDBNull(25) ? "" : r.GetString(25),
@@ -251,12 +251,12 @@ WHERE t.ProjectId = @pId
     SELECT 
         ci.ItemId, wt.WorkType, cc.ContentCategoryName, ci.ReviewDetail, m.MainDisciplineName, 
         ci.WorkTypeId, ci.MainDisciplineId, ci.DisciplineId, ci.SubDisciplineId, ci.SupervisionTypeId,
-        sd.SubDisciplineName -- [추가]
+        sd.SubDisciplineName
     FROM ChecklistItemTrade ci
     LEFT JOIN MainDiscipline m ON ci.MainDisciplineId = m.MainDisciplineId
     LEFT JOIN WorkType wt ON ci.WorkTypeId = wt.Id
     LEFT JOIN ContentCategory cc ON ci.ContentCategoryId = cc.ContentCategoryId
-    LEFT JOIN SubDiscipline sd ON ci.SubDisciplineId = sd.SubDisciplineId -- [JOIN 추가]
+    LEFT JOIN SubDiscipline sd ON ci.SubDisciplineId = sd.SubDisciplineId
     WHERE ci.SupervisionTypeId = @SupervisionTypeId 
       AND ci.DisciplineId = @DisciplineId
       AND (@SubDisciplineId IS NULL OR ci.SubDisciplineId = @SubDisciplineId) 
@@ -273,7 +273,7 @@ WHERE t.ProjectId = @pId
                     {
                         while (r.Read())
                         {
-                            var item = new TradeItemModel
+                            items.Add(new TradeItemModel
                             {
                                 ItemId = r.GetInt32(0),
                                 WorkTypeName = r.IsDBNull(1) ? "" : r.GetString(1),
@@ -285,10 +285,9 @@ WHERE t.ProjectId = @pId
                                 DisciplineId = r.IsDBNull(7) ? 0 : r.GetInt32(7),
                                 SubDisciplineId = r.IsDBNull(8) ? 0 : r.GetInt32(8),
                                 SupervisionTypeId = r.IsDBNull(9) ? 0 : r.GetInt32(9),
-                                SubDisciplineName = r.IsDBNull(10) ? "" : r.GetString(10), // [추가]
+                                SubDisciplineName = r.IsDBNull(10) ? "" : r.GetString(10),
                                 ResultStatus = 1
-                            };
-                            items.Add(item);
+                            });
                         }
                     }
                 }
@@ -303,7 +302,7 @@ WHERE t.ProjectId = @pId
             {
                 conn.Open();
 
-                // 1. SQL 확인을 위한 더미 데이터 체크 (기존 유지)
+                // 1. SQL 확인을 위한 더미 데이터 체크
                 using (var cmdCheck = new SqliteCommand("SELECT ItemId, DisciplineId, SubDisciplineId FROM ChecklistItemTrade WHERE SupervisionTypeId = @SVId AND IsDeleted = 0 LIMIT 5", conn))
                 {
                     cmdCheck.Parameters.AddWithValue("@SVId", svId);
@@ -326,7 +325,7 @@ WHERE t.ProjectId = @pId
                 ci.MainDisciplineId,    -- ChecklistItemTrade 테이블에서 가져옴
                 m.MainDisciplineName    -- MainDiscipline 테이블에서 JOIN으로 가져옴
             FROM ChecklistItemTrade ci
-            INNER JOIN MainDiscipline m ON ci.MainDisciplineId = m.MainDisciplineId -- JOIN 추가
+            INNER JOIN MainDiscipline m ON ci.MainDisciplineId = m.MainDisciplineId
             LEFT JOIN WorkType wt ON ci.WorkTypeId = wt.Id
             LEFT JOIN ContentCategory cc ON ci.ContentCategoryId = cc.ContentCategoryId
             WHERE ci.SupervisionTypeId = @SVId 
@@ -351,7 +350,7 @@ WHERE t.ProjectId = @pId
                                 ContentCategoryName = r.IsDBNull(2) ? "" : r.GetString(2),
                                 ReviewDetail = r.IsDBNull(3) ? "" : r.GetString(3),
 
-                                // [핵심 매핑] 컬럼 순서에 맞춰 값을 할당합니다.
+                                // 컬럼 순서에 맞춰 값을 할당합니다.
                                 WorkTypeId = r.IsDBNull(4) ? 0 : r.GetInt32(4),
                                 DisciplineId = r.IsDBNull(5) ? 0 : r.GetInt32(5),
                                 SupervisionTypeId = r.IsDBNull(6) ? 0 : r.GetInt32(6),
@@ -359,7 +358,7 @@ WHERE t.ProjectId = @pId
                                 // 대분류 ID 매핑 (인덱스 7번)
                                 MainDisciplineId = r.IsDBNull(7) ? 0 : r.GetInt32(7),
 
-                                // [핵심] 대분류명 매핑 (인덱스 8번 - 이제 비어있지 않습니다)
+                                // 대분류명 매핑 (인덱스 8번 - 이제 비어있지 않습니다)
                                 MainDisciplineName = r.IsDBNull(8) ? "" : r.GetString(8),
 
                                 ResultStatus = 1
@@ -373,7 +372,7 @@ WHERE t.ProjectId = @pId
 
         public bool SaveTradeItem(TradeItemModel item)
         {
-            // 날짜 변환 함수 유지 (시/분/초 제거)
+            // 날짜 변환 함수 (시/분/초 제거)
             string ToShortDate(string val)
             {
                 if (string.IsNullOrWhiteSpace(val)) return "";
@@ -385,7 +384,7 @@ WHERE t.ProjectId = @pId
             using (var conn = new SqliteConnection(_connectionString))
             {
                 conn.Open();
-                // [수정] CreatedDate/ModifiedDate를 'yyyy-MM-dd' 형식의 일반 문자열로 저장하도록 문자열을 생성합니다.
+                // CreatedDate/ModifiedDate를 'yyyy-MM-dd' 형식의 일반 문자열로 저장하도록 문자열을 생성합니다.
                 string nowDateShort = DateTime.Now.ToString("yyyy-MM-dd");
 
                 string sql;
@@ -400,8 +399,8 @@ WHERE t.ProjectId = @pId
                 ContractorInspectionDate, SupervisorInspectionDate, 
                 DisciplineManagerName, DisciplineSupervisorName,
                 IsDeleted, 
-                CreatedDate, -- [수정] 생성일 컬럼 유지
-                ModifiedDate -- [수정] 초기 수정일 컬럼 유지
+                CreatedDate, -- 생성일
+                ModifiedDate -- 초기 수정일
             ) VALUES (
                 @ProjectId, @DongId, @ItemId, @IssuedDate, @FloorInfo, @Location, 
                 '공종', @Status, @Remark, @DocNum, 
@@ -435,13 +434,13 @@ WHERE t.ProjectId = @pId
                 SupervisorInspectionDate=@SupervisorDate,
                 DisciplineManagerName=@ManagerName,       
                 DisciplineSupervisorName=@AssistantName,
-                ModifiedDate=@Today -- [수정] 수정일 갱신 (Short Date)
+                ModifiedDate=@Today -- 수정일 갱신 (Short Date)
             WHERE CLTradeId=@CLTradeId";
                 }
 
                 using (var cmd = new SqliteCommand(sql, conn))
                 {
-                    // [수정] 주 키인 CLTradeId가 유효한 경우에만 파라미터를 추가합니다.
+                    // 주 키인 CLTradeId가 유효한 경우에만 파라미터를 추가합니다.
                     if (item.CLTradeId != null && item.CLTradeId > 0)
                     {
                         cmd.Parameters.AddWithValue("@CLTradeId", item.CLTradeId.Value);
@@ -455,7 +454,7 @@ WHERE t.ProjectId = @pId
                     cmd.Parameters.AddWithValue("@ContractorDate", ToShortDate(item.ContractorCheckDate));
                     cmd.Parameters.AddWithValue("@SupervisorDate", ToShortDate(item.SupervisorCheckDate));
 
-                    // [수정] 생성/수정 시간 파라미터 바인딩
+                    // 생성/수정 시간 파라미터 바인딩
                     cmd.Parameters.AddWithValue("@Today", nowDateShort);
 
                     cmd.Parameters.AddWithValue("@FloorInfo", item.FloorInfo ?? "");
@@ -500,7 +499,7 @@ WHERE t.ProjectId = @pId
                 {
                     try
                     {
-                        // 1. 공종(CLTrade) 저장 처리 (기존 유지)
+                        // 1. 공종(CLTrade) 저장 처리
                         foreach (var item in items)
                         {
                             string sqlTrade;
@@ -508,14 +507,14 @@ WHERE t.ProjectId = @pId
                             {
                                 sqlTrade = @"INSERT INTO CLTrade (
                                 ProjectId, DongId, ChecklistItemTradeId, IssuedDate, FloorInfo, Location, 
-                                Category, IsCompliant, ActionRequired, DocumentNumber, DocumentSeq, -- ✅ 차수 삽입 추가
+                                Category, IsCompliant, ActionRequired, DocumentNumber, DocumentSeq, -- 차수
                                 SupervisionTypeId, DisciplineId, SubDisciplineId, WorkTypeId, 
                                 StandardReference, ContractorInspectionDate, SupervisorInspectionDate, 
                                 DisciplineManagerName, DisciplineSupervisorName, IsDeleted, 
                                 CreatedDate, ModifiedDate) 
                             VALUES (
                                 @ProjectId, @DongId, @ItemId, @IssuedDate, @FloorInfo, @Location, 
-                                '공종', @Status, @Remark, @DocNum, @DocumentSeq, -- ✅ 차수 값 추가
+                                '공종', @Status, @Remark, @DocNum, @DocumentSeq, -- 차수
                                 @SupervisionTypeId, @DisciplineId, @SubDisciplineId, @WorkTypeId, 
                                 @StandardReference, @ContractorDate, @SupervisorDate, 
                                 @ManagerName, @AssistantName, 0, 
@@ -524,11 +523,11 @@ WHERE t.ProjectId = @pId
                             }
                             else
                             {
-                                // ✅ 수정 시에도 DocumentSeq를 UPDATE 쿼리에 포함해야 합니다.
+                                // 수정 시에도 DocumentSeq를 UPDATE 쿼리에 포함해야 합니다.
                                 sqlTrade = @"UPDATE CLTrade SET 
                                 IssuedDate=@IssuedDate, DongId=@DongId, FloorInfo=@FloorInfo, Location=@Location, 
                                 IsCompliant=@Status, ActionRequired=@Remark, DocumentNumber=@DocNum, 
-                                DocumentSeq=@DocumentSeq, -- ✅ 차수 수정 추가
+                                DocumentSeq=@DocumentSeq, -- 차수
                                 SupervisionTypeId=@SupervisionTypeId, DisciplineId=@DisciplineId, 
                                 SubDisciplineId=@SubDisciplineId, WorkTypeId=@WorkTypeId, 
                                 StandardReference=@StandardReference, Category='공종', 
@@ -555,7 +554,7 @@ WHERE t.ProjectId = @pId
                                 cmd.Parameters.AddWithValue("@Status", item.ResultStatus ?? (object)DBNull.Value);
                                 cmd.Parameters.AddWithValue("@Remark", item.Remark ?? "");
                                 cmd.Parameters.AddWithValue("@DocNum", item.DocumentNumber ?? "");
-                                cmd.Parameters.AddWithValue("@DocumentSeq", item.DocumentSeq); // ✅ 모델의 차수 값을 파라미터로 전달
+                                cmd.Parameters.AddWithValue("@DocumentSeq", item.DocumentSeq); // 모델의 차수 값을 파라미터로 전달
                                 cmd.Parameters.AddWithValue("@SupervisionTypeId", item.SupervisionTypeId);
                                 cmd.Parameters.AddWithValue("@DisciplineId", item.DisciplineId);
                                 cmd.Parameters.AddWithValue("@SubDisciplineId", item.SubDisciplineId);
@@ -573,7 +572,7 @@ WHERE t.ProjectId = @pId
                         {
                             var firstItem = items.First();
 
-                            // 2. [수정됨] 일지 식별: 날짜, 동, 그리고 '차수(DocumentSeq)'까지 체크하여 일지를 확보합니다.
+                            // 2. 일지 식별: 날짜, 동, 그리고 '차수(DocumentSeq)'까지 체크하여 일지를 확보합니다.
                             int logId = EnsureSupervisionLog(conn, trans, firstItem.ProjectId, ToShortDate(firstItem.IssuedDate), firstItem.DongId, firstItem.DocumentSeq);
 
                             // 3. 매핑 테이블 삽입
@@ -672,7 +671,7 @@ WHERE t.ProjectId = @pId
                 try
                 {
                     conn.Open();
-                    // ✅ 공종 정보(DisciplineName)와 소공종 정보(SubDisciplineName)를 JOIN하여 가져옵니다.
+                    // 공종 정보(DisciplineName)와 소공종 정보(SubDisciplineName)를 JOIN하여 가져옵니다.
                     string sql = @"
                 SELECT 
                     ct.IssuedDate,
@@ -718,7 +717,7 @@ WHERE t.ProjectId = @pId
                 }
                 catch (Exception)
                 {
-                    // ✅ 에러 발생 시 빈 리스트 반환
+                    // 에러 발생 시 빈 리스트 반환
                 }
             }
             return groups;
@@ -743,7 +742,7 @@ WHERE t.ProjectId = @pId
                         {
                             foreach (var group in selectedGroups)
                             {
-                                // 2. [수정됨] 각 그룹(날짜/동/차수)별로 일지 확보
+                                // 2. 각 그룹(날짜/동/차수)별로 일지 확보
                                 int logId = EnsureSupervisionLog(conn, trans, projectId, group.IssuedDate, group.DongId, group.DocumentSeq);
 
                                 foreach (int tradeId in group.TradeIdList)
@@ -837,7 +836,7 @@ WHERE t.ProjectId = @pId
 
         public string GetSupervisionTypeName(int typeId)
         {
-            // [수정] 실제 테이블명 SupervisionType 및 컬럼명 Id 확인
+            // 실제 테이블명 SupervisionType 및 컬럼명 Id 확인
             string query = "SELECT SupervisionType FROM SupervisionType WHERE Id = @id AND IsDeleted = 0";
             try
             {
@@ -900,7 +899,7 @@ WHERE t.ProjectId = @pId
             using (var conn = new SqliteConnection(_connectionString))
             {
                 conn.Open();
-                // [수정 포인트] Contractors 테이블과 JOIN하여 해당 ProjectId의 담당자만 조회
+                // Contractors 테이블과 JOIN하여 해당 ProjectId의 담당자만 조회
                 string sql = @"
         SELECT DISTINCT ManagerName 
         FROM DisciplineManagers 
@@ -934,7 +933,7 @@ WHERE t.ProjectId = @pId
             using (var conn = new SqliteConnection(_connectionString))
             {
                 conn.Open();
-                // [수정 포인트] ProjectId 직접 필터링으로 조회 효율 증대
+                // ProjectId 직접 필터링으로 조회 효율 증대
                 string sql = @"
         SELECT DISTINCT SupervisorName 
         FROM DisciplineSupervisors 
@@ -1181,7 +1180,7 @@ WHERE ci.SupervisionTypeId = @svId
         IFNULL(cit.ReviewDetail, '') as CheckResult,
         t.CLTradeId,
         IFNULL(w.WorkType, '') as WorkType,
-        t.DongId  -- ✅ CLTrade 테이블의 동 ID 추가
+        t.DongId  -- CLTrade 테이블의 동 ID
     FROM SupervisionLogCLTrade slct
     JOIN CLTrade t ON slct.CLTradeId = t.CLTradeId
     LEFT JOIN Discipline d ON t.DisciplineId = d.DisciplineId
@@ -1207,7 +1206,7 @@ WHERE ci.SupervisionTypeId = @svId
                                 CheckResult = r.IsDBNull(2) ? "" : r.GetString(2),
                                 CLTradeId = r.GetInt32(3),
                                 WorkType = r.IsDBNull(4) ? "" : r.GetString(4),
-                                DongId = r.IsDBNull(5) ? 0 : r.GetInt32(5) // ✅ DongId 매핑 추가
+                                DongId = r.IsDBNull(5) ? 0 : r.GetInt32(5)
                             });
                         }
                     }
@@ -1311,7 +1310,7 @@ SELECT
     IFNULL((SELECT GROUP_CONCAT(sd.SubDisciplineName, ', ') FROM DistinctSubDisciplines sd WHERE sd.LogId = sl.LogId), '') AS SubDisciplineNames,
     IFNULL(loc.Floors, '') AS FloorInfo,
     IFNULL(loc.Locations, '') AS Location,
-    sl.DongId  -- ✅ 11번째 컬럼으로 DongId 추가
+    sl.DongId  -- 11번째 컬럼 DongId
 FROM SupervisionLog sl
 LEFT JOIN LogLocationInfo loc ON sl.LogId = loc.LogId 
 WHERE sl.ProjectId = @ProjectId AND sl.IsDeleted = 0
@@ -1337,7 +1336,7 @@ ORDER BY sl.IssuedDate DESC;";
                                 SubDisciplineName = r.IsDBNull(8) ? "" : r.GetString(8),
                                 FloorInfo = r.IsDBNull(9) ? "" : r.GetString(9),
                                 Location = r.IsDBNull(10) ? "" : r.GetString(10),
-                                DongId = r.IsDBNull(11) ? 0 : r.GetInt32(11) // ✅ 11번째 인덱스 매핑
+                                DongId = r.IsDBNull(11) ? 0 : r.GetInt32(11) // 11번째 인덱스 매핑
                             });
                         }
                     }
