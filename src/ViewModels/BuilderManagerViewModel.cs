@@ -42,7 +42,7 @@ namespace Chicklist.ViewModels
             }
         }
 
-        // 👉 계산속성 (DB에 저장되지 않음)
+        // 계산속성 (DB에 저장되지 않음)
         public int DurationDays => CurrentContractor?.DurationDays ?? 0;
 
         // 좌측 DataGrid 바인딩 리스트
@@ -72,7 +72,6 @@ namespace Chicklist.ViewModels
         {
             ProjectId = projectId;
 
-            string dbPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "checklist.db");
             _repository = new ContractorRepository(null);
 
             Contractors = new ObservableCollection<ContractorManagerModel>();
@@ -101,7 +100,7 @@ namespace Chicklist.ViewModels
             };
         }
 
-        // 🟢 데이터 로딩 ("수정") - ContractorManagerModel 사용
+        // 데이터 로딩 ("수정") - ContractorManagerModel 사용
         private void LoadContractors(int projectId)
         {
             try
@@ -143,7 +142,7 @@ namespace Chicklist.ViewModels
             }
         }
 
-        // 🟢 저장 ("저장") - ContractorManagerModel 사용
+        // 저장 ("저장") - ContractorManagerModel 사용
         private void Save()
         {
             if (CurrentContractor == null) return;
@@ -162,12 +161,12 @@ namespace Chicklist.ViewModels
 
             _repository.SaveContractor(contractor);
 
-            // ! 추가된 경우 Id를 CurrentContractor에 반영
+            // 추가된 경우 Id를 CurrentContractor에 반영
             if (CurrentContractor.ContractorId == 0)
                 CurrentContractor.ContractorId = contractor.Id;
 
 
-            // ! DisciplineManagers 저장
+            // DisciplineManagers 저장
             foreach (var mgr in Contractors)
             {
                 if (mgr.ContractorId == 0) mgr.ContractorId = CurrentContractor.ContractorId;
@@ -180,7 +179,7 @@ namespace Chicklist.ViewModels
             AddContractorManagerCommand.NotifyCanExecuteChanged();
         }
 
-        // 🔴 삭제 ("삭제") - ContractorManagerModel 사용
+        // 삭제 ("삭제") - ContractorManagerModel 사용
         private void Delete(Window window)
         {
             if (CurrentContractor == null || CurrentContractor.ContractorId == 0)
@@ -189,8 +188,7 @@ namespace Chicklist.ViewModels
             if (!CustomMessageBox.Show("시공자 정보를 삭제하시겠습니까?", "삭제 확인", CustomMessageBox.MessageBoxType.Confirm, window))
                 return;
 
-            int cId = CurrentContractor.ContractorId;
-            _repository.SoftDeleteContractor(cId);
+            _repository.SoftDeleteContractor(CurrentContractor.ContractorId);
 
             Contractors.Clear();
             CurrentContractor = new ContractorManagerModel();
@@ -201,7 +199,7 @@ namespace Chicklist.ViewModels
             window?.Close();
         }
 
-        // ✅ 리본 분리 버튼 추가
+        // 리본 분리 버튼 추가
         private void AddContractorManager()
         {
             if (CurrentContractor == null || CurrentContractor.ContractorId == 0)
@@ -222,7 +220,7 @@ namespace Chicklist.ViewModels
             SelectedContractor = newContractorManager; // 새 항목 선택
         }
 
-        // ✅ 리본 삭제 버튼
+        // 리본 삭제 버튼
         private void DeleteContractorManager()
         {
             if (SelectedContractor == null) return;
@@ -230,7 +228,7 @@ namespace Chicklist.ViewModels
             if (!CustomMessageBox.Show($"선택한 공종 관리자를 삭제하시겠습니까?", "공종 삭제", CustomMessageBox.MessageBoxType.Confirm, null))
                 return;
 
-            // ? DB에 저장된 항목이면 삭제
+            // DB에 저장된 항목이면 삭제
             _repository.SoftDeleteDisciplineManager(SelectedContractor.Id);
 
             Contractors.Remove(SelectedContractor);

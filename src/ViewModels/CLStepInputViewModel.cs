@@ -333,9 +333,7 @@ namespace Chicklist.ViewModels
                     Owner = Application.Current.Windows.OfType<Window>().FirstOrDefault(x => x.IsActive)
                 };
 
-                var dialogResult = win.ShowDialog();
-
-                if (dialogResult == true)
+                if (win.ShowDialog() == true)
                 {
                     var checkedUiItems = viewModel.AvailableItems.Where(x => x.IsSelected).ToList();
 

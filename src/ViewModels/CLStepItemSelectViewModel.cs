@@ -13,16 +13,16 @@ namespace Chicklist.ViewModels
     {
         [ObservableProperty] private ObservableCollection<StepItem> _availableItems = new();
 
-        // [추가] 중복된 항목·명 텍스트 표기를 차단하기 위한 그룹화 뷰 (항목·명 기준 1행 출력용)
+        // 중복된 항목·명 텍스트 표기를 차단하기 위한 그룹화 뷰 (항목·명 기준 1행 출력용)
         public ICollectionView AvailableItemsView { get; }
 
-        // [추가] 콤보박스 드롭다운에 표시될 항목 선택용 업무 구분 리스트
+        // 콤보박스 드롭다운에 표시될 항목 선택용 업무 구분 리스트
         public List<string> WorkTypeFilters { get; } = new List<string> { "전체", "기본업무", "기본외업무" };
 
-        // [추가] 사용자가 드롭다운에서 선택한 업무 구분 필터값 보관
+        // 사용자가 드롭다운에서 선택한 업무 구분 필터값 보관
         [ObservableProperty] private string _selectedWorkTypeFilter = "전체";
 
-        // [추가] 전체 시스템 마스터 항목 중 아직 작업 양식지에 등록되지 않은 항목만 필터링하여 로딩합니다.
+        // 전체 시스템 마스터 항목 중 아직 작업 양식지에 등록되지 않은 항목만 필터링하여 로딩합니다.
         public CLStepItemSelectViewModel(IEnumerable<ChecklistItemStep> allMasterItems, IEnumerable<int> existingItemIds)
         {
             var nonDuplicatedMasters = allMasterItems
@@ -42,12 +42,12 @@ namespace Chicklist.ViewModels
                 });
             }
 
-            // [추가] 초기 뷰 생성 및 업무 구분 필터링 적용
+            // 초기 뷰 생성 및 업무 구분 필터링 적용
             AvailableItemsView = CollectionViewSource.GetDefaultView(AvailableItems);
             AvailableItemsView.Filter = FilterWorkType;
         }
 
-        // [추가] View(XAML) 코드비하인드 없이 필터 여부를 판단하는 전용 ViewModel 로직 (MVVM 순수성 보장)
+        // View(XAML) 코드비하인드 없이 필터 여부를 판단하는 전용 ViewModel 로직 (MVVM 순수성 보장)
         private bool FilterWorkType(object obj)
         {
             if (obj is not StepItem item) return false;
@@ -63,7 +63,7 @@ namespace Chicklist.ViewModels
             AvailableItemsView.Refresh();
         }
 
-        // [추가] 항목·명 그룹 일괄 선택 토글 제어 (CommunityToolkit.Mvvm RelayCommand)
+        // 항목·명 그룹 일괄 선택 토글 제어 (CommunityToolkit.Mvvm RelayCommand)
         [RelayCommand]
         private void ToggleSelectAll(bool isChecked)
         {

@@ -201,7 +201,7 @@ namespace Chicklist.ViewModels
             // 상태 딕셔너리 업데이트
             GroupSelectionStates[key] = newState;
 
-            // [핵심] 그룹의 모든 하위 아이템(Leaf)에 대해 IsSelected 설정
+            // 그룹의 모든 하위 아이템(Leaf)에 대해 IsSelected 설정
             SetSelectionRecursive(collectionGroup, newState);
 
             // 버튼 상태 갱신
@@ -260,17 +260,17 @@ namespace Chicklist.ViewModels
         {
             try
             {
-                // [수정] 현재 활성화된 창을 부모로 설정 (StepListWindow 또는 MainWindow)
+                // 현재 활성화된 창을 부모로 설정 (StepListWindow 또는 MainWindow)
                 var owner = GetActiveWindow();
 
                 var stageRepo = new StageRepository(_repo.ConnectionString);
 
-                // [해결] StepSelectViewModel 생성자 인자 추가 (_repo, _projectRepo 전달)
+                // StepSelectViewModel 생성자 인자 추가 (_repo, _projectRepo 전달)
                 var selectVm = new StepSelectViewModel(stageRepo, _repo, _projectRepo, _projectId);
                 var selectWindow = new StepSelectWindow 
                 { 
                     DataContext = selectVm,
-                    Owner = owner // [추가됨] 독립 창 방지
+                    Owner = owner // 독립 창 방지
                 };
 
                 if (selectWindow.ShowDialog() == true && selectVm.SelectedStageId != null)
@@ -301,7 +301,7 @@ namespace Chicklist.ViewModels
                         inputVm.DocumentNumber = $"{prefix}-{cat}-{nextSeq:D3}";
                     }
 
-                    // [추가됨] 입력창 객체 생성 시 Owner 설정
+                    // 입력창 객체 생성 시 Owner 설정
                     var inputWindow = new CLStepInput(inputVm) 
                     { 
                         Owner = owner 
@@ -323,7 +323,7 @@ namespace Chicklist.ViewModels
                 CustomMessageBox.Show($"입력창 오류: {ex.Message}", "에러", CustomMessageBox.MessageBoxType.Warning);
             }
         }
-        // [신규] 수정 로직
+        // 수정 로직
         private void EditCLStep()
         {
             var selectedGroup = GroupSelectionStates.FirstOrDefault(x => x.Value == true);
@@ -333,7 +333,7 @@ namespace Chicklist.ViewModels
             }
         }
 
-        // [신규] 편집 창 열기 로직
+        // 편집 창 열기 로직
         private void OpenEditWindow(StepGroupKey key)
         {
             try
@@ -344,7 +344,7 @@ namespace Chicklist.ViewModels
                     if (DateTime.TryParse(periodParts[0].Trim(), out var start) && 
                         DateTime.TryParse(periodParts[1].Trim(), out var end))
                     {
-                        // [수정] KeyValuePair 대신 직접 StepItem을 찾아 데이터 확보
+                        // KeyValuePair 대신 직접 StepItem을 찾아 데이터 확보
                         var targetItem = StepItems.FirstOrDefault(x => 
                             x.DongName == key.DongName && 
                             x.StageId == key.StageId && 
@@ -373,7 +373,7 @@ namespace Chicklist.ViewModels
                 }
         }
 
-        // [신규] 선택된 그룹 통합 삭제
+        // 선택된 그룹 통합 삭제
         private void DeleteSelectedStepItem()
         {
             var selectedKeys = GroupSelectionStates.Where(x => x.Value).Select(x => x.Key).ToList();

@@ -426,8 +426,7 @@ namespace Chicklist.ViewModels
                     item.ResultStatus = status;
                 }
             }
-            var view = CollectionViewSource.GetDefaultView(TradeItems);
-            view?.Refresh();
+            CollectionViewSource.GetDefaultView(TradeItems)?.Refresh();
         }
 
         [RelayCommand]
@@ -436,8 +435,7 @@ namespace Chicklist.ViewModels
             var selectedItems = TradeItems.Where(x => x.IsSelected).ToList();
             if (!selectedItems.Any()) return;
 
-            var result = CustomMessageBox.Show($"{selectedItems.Count}개 항목을 삭제하시겠습니까?", "삭제 확인", CustomMessageBox.MessageBoxType.Confirm);
-            if (result)
+            if (CustomMessageBox.Show($"{selectedItems.Count}개 항목을 삭제하시겠습니까?", "삭제 확인", CustomMessageBox.MessageBoxType.Confirm))
             {
                 foreach (var item in selectedItems)
                 {

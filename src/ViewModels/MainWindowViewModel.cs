@@ -195,7 +195,7 @@ namespace Chicklist.ViewModels
                 var supDA = new SupervisorDataAccess();
                 var supData = supDA.GetSupervisorByProjectId(SelectedProject.ProjectId);
 
-                // ✅ null 가드: 감리업체 미등록 시 기본값 처리
+                // null 가드: 감리업체 미등록 시 기본값 처리
                 if (supData == null)
                 {
                     supData = new SupervisorsModel
@@ -208,11 +208,11 @@ namespace Chicklist.ViewModels
                 var discDA = new DisciplineSupervisorDataAccess();
                 var discList = discDA.GetDisciplineSupervisorsByProjectId(SelectedProject.ProjectId).Where(d => !d.IsDeleted).ToList();
 
-                var contactDA = new ContractorRepository();
-                var contractors = contactDA.GetContractorsByProject(SelectedProject.ProjectId);
+                var contractorDA = new ContractorRepository();
+                var contractors = contractorDA.GetContractorsByProject(SelectedProject.ProjectId);
                 var contData = contractors.FirstOrDefault();
 
-                // ✅ null 가드: 시공사 미등록 시 기본값 처리
+                // null 가드: 시공사 미등록 시 기본값 처리
                 if (contData == null)
                 {
                     contData = new ContractorModel
@@ -226,7 +226,7 @@ namespace Chicklist.ViewModels
                 var discManagers = new List<ContractorManagerModel>();
                 if (contData.Id > 0)
                 {
-                    discManagers = contactDA.GetDisciplineManagers(contData.Id);
+                    discManagers = contractorDA.GetDisciplineManagers(contData.Id);
                 }
 
                 var doc = new SummaryPdfDocument(SelectedProject, supData, discList, contData, discManagers, fontName);

@@ -115,7 +115,7 @@ namespace Chicklist.ViewModels
                 SelectedDong.IsDeleted = 1;
                 if (CurrentProject.ProjectId > 0) _repo.SaveDongList(CurrentProject.ProjectId, CurrentProject.Dongs);
                 
-                // ⭐ 삭제 후 선택 해제
+                // 삭제 후 선택 해제
                 SelectedDong = null;
                 UpdateDongCount();
                 RequestRefreshDongs?.Invoke();
@@ -126,7 +126,7 @@ namespace Chicklist.ViewModels
         [RelayCommand]
         private void SaveAll()
         {
-            // ✅ 사업명 필수 검증
+            // 사업명 필수 검증
             if (string.IsNullOrWhiteSpace(CurrentProject.ProjectName))
             {
                 CustomMessageBox.Show("사업명은 필수 입력 항목입니다.", "입력 확인", CustomMessageBox.MessageBoxType.Info);

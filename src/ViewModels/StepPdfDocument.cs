@@ -101,12 +101,12 @@ namespace Chicklist.ViewModels
 
                 foreach (var group in grouped)
                 {
-                    var first = group.Key;
+                    var key = group.Key;
                     var firstItem = group.First();
 
                     // 일련번호
                     table.Cell()
-                        .Background(Colors.Grey.Lighten4) // 원본 코드의 배경색 유지
+                        .Background(Colors.Grey.Lighten4)
                         .Element(LogCellStyle)
                         .AlignCenter()
                         .Text(count++.ToString());
@@ -115,7 +115,7 @@ namespace Chicklist.ViewModels
                     table.Cell()
                         .Element(LogCellStyle)
                         .AlignCenter()
-                        .Text($"{first.PeriodStart:yyyy.MM.dd} \n~ {first.PeriodEnd:yyyy.MM.dd}");
+                        .Text($"{key.PeriodStart:yyyy.MM.dd} \n~ {key.PeriodEnd:yyyy.MM.dd}");
                     // 단계
                     table.Cell()
                         .Element(LogCellStyle)
@@ -126,7 +126,7 @@ namespace Chicklist.ViewModels
                     table.Cell()
                         .Element(LogCellStyle)
                         .AlignCenter()
-                        .Text(first.ReviewCategory ?? "")
+                        .Text(key.ReviewCategory ?? "")
                         .LetterSpacing(-0.1f);
 
                     // 주요 업무 내용 (ReviewDetail)
@@ -261,8 +261,7 @@ namespace Chicklist.ViewModels
                                     });
 
                                     // 데이터 반복 (계단식)
-                                    var itemsInPeriod = periodGroup;
-                                    var groupedByCategory = itemsInPeriod.GroupBy(x => new { x.WorkTypeId, x.ReviewCategory }).ToList();
+                                    var groupedByCategory = periodGroup.GroupBy(x => new { x.WorkTypeId, x.ReviewCategory }).ToList();
 
                                     foreach (var catGroup in groupedByCategory)
                                     {

@@ -136,7 +136,7 @@ namespace Chicklist.ViewModels
                 return;
             }
 
-            // ✨ 기간 검증
+            // 기간 검증
             if (NewPeriodStart == null || NewPeriodEnd == null)
             {
                 CustomMessageBox.Show("점검 기간을 달력에서 선택해주세요.", "알림", icon: CustomMessageBox.MessageBoxType.Info);

@@ -295,13 +295,13 @@ namespace Chicklist.ViewModels
 
                     // 점검기간
                     table.Cell().Element(HeaderStyle).Text("점검기간");
-                    string cevPeriod = _contractor?.InspectionStartDate == null ? "      년   월   일 ~       년   월   일" : $"{_contractor.InspectionStartDate?.ToString("yyyy. MM. dd.")} ~ {_contractor.InspectionEndDate?.ToString("yyyy. MM. dd.")}";
-                    string cevDays = "  ";
+                    string inspectionPeriod = _contractor?.InspectionStartDate == null ? "      년   월   일 ~       년   월   일" : $"{_contractor.InspectionStartDate?.ToString("yyyy. MM. dd.")} ~ {_contractor.InspectionEndDate?.ToString("yyyy. MM. dd.")}";
+                    string inspectionDays = "  ";
                     if (_contractor?.InspectionStartDate != null && _contractor?.InspectionEndDate != null)
                     {
-                        cevDays = ((_contractor.InspectionEndDate.Value - _contractor.InspectionStartDate.Value).Days + 1).ToString();
+                        inspectionDays = ((_contractor.InspectionEndDate.Value - _contractor.InspectionStartDate.Value).Days + 1).ToString();
                     }
-                    table.Cell().ColumnSpan(4).Element(ValueStyle2).AlignMiddle().AlignCenter().Text($"{cevPeriod} ( {cevDays} 일간)");
+                    table.Cell().ColumnSpan(4).Element(ValueStyle2).AlignMiddle().AlignCenter().Text($"{inspectionPeriod} ( {inspectionDays} 일간)");
                 });
             });
         }

@@ -30,10 +30,10 @@ namespace Chicklist.ViewModels
 
         private readonly TradeRepository _repo = new(null);
 
-        // 2. 연계 CL 리스트
+        // 연계 CL 리스트
         public ObservableCollection<LinkedTradeDto> LinkedTrades { get; } = new();
 
-        // 3. 사용자 지적 리스트
+        // 사용자 지적 리스트
         public ObservableCollection<UserTradeModel> UserCLTrades { get; } = new();
 
         [ObservableProperty] 
@@ -51,7 +51,7 @@ namespace Chicklist.ViewModels
             _projectId = projectId;
             ProjectName = projectName;
 
-            // [4] 그룹화 껍데기 설치
+            // 그룹화 껍데기 설치
             LinkedTradesView = CollectionViewSource.GetDefaultView(this.LinkedTrades);
             SetupViewGrouping();
 
@@ -65,12 +65,12 @@ namespace Chicklist.ViewModels
 
         private void SetupViewGrouping()
         {
-            // [6] 데이터 정렬 규칙
+            // 데이터 정렬 규칙
             LinkedTradesView.SortDescriptions.Clear();
             LinkedTradesView.SortDescriptions.Add(new SortDescription("WorkType", ListSortDirection.Ascending));
             LinkedTradesView.SortDescriptions.Add(new SortDescription("CLTradeId", ListSortDirection.Ascending));
 
-            // [5] 그룹 판사 배치 (필드명 대소문자 정확히 매칭)
+            // 그룹 판사 배치 (필드명 대소문자 정확히 매칭)
             LinkedTradesView.GroupDescriptions.Clear();
             LinkedTradesView.GroupDescriptions.Add(new PropertyGroupDescription("DisciplineDisplay"));
             LinkedTradesView.GroupDescriptions.Add(new PropertyGroupDescription("CheckItemName"));
@@ -253,7 +253,7 @@ namespace Chicklist.ViewModels
         public class LinkedTradeDto
         {
             public string DisciplineDisplay { get; set; }
-            public string CheckItemName { get; set; } // ★ 대문자 N 확인!
+            public string CheckItemName { get; set; }
             public string CheckResult { get; set; }
             public int CLTradeId {get;set;}
             public string WorkType {get;set;}

@@ -52,14 +52,14 @@ namespace Chicklist.ViewModels
 
                     col.Item().Table(table =>
                     {
-                        // ⚠️ 컬럼 너비 균형
+                        // 컬럼 너비 균형
                         table.ColumnsDefinition(columns =>
                         {
                             columns.ConstantColumn(80);
                             columns.RelativeColumn(1);
                         });
 
-                        // ✅ CellStyle 적용
+                        // CellStyle 적용
                         table.Cell().Element(CellStyle).Height(20).AlignMiddle().Text("일련번호");
                         table.Cell().Element(CellStyle).Height(20).AlignMiddle().Text(_showDocNum ? item.DocumentNumber : "");
                     });
@@ -110,7 +110,7 @@ namespace Chicklist.ViewModels
 
                         table.Header(header =>
                         {
-                            // ✅ CellStyle 적용
+                            // CellStyle 적용
                             header.Cell().Element(CellStyle).AlignCenter().Column(c =>
                             {
                                 c.Item().AlignCenter().Text("공종 및 세부공정");
@@ -121,8 +121,8 @@ namespace Chicklist.ViewModels
                                 string loc = string.Join(" / ", parts);
                                 if (!string.IsNullOrEmpty(loc)) c.Item().AlignCenter().Text($"( {loc} )").FontSize(9);
                             });
-                            header.Cell().Element(CellStyle).AlignCenter().AlignMiddle().Text("감리항목").FontSize(10); // ✅ 폰트 크기
-                            header.Cell().Element(CellStyle).AlignCenter().AlignMiddle().Text("감리내용").FontSize(10); // ✅ 폰트 크기
+                            header.Cell().Element(CellStyle).AlignCenter().AlignMiddle().Text("감리항목").FontSize(10); // 폰트 크기
+                            header.Cell().Element(CellStyle).AlignCenter().AlignMiddle().Text("감리내용").FontSize(10); // 폰트 크기
                         });
 
                         // --- 데이터 행 ---
@@ -143,7 +143,7 @@ namespace Chicklist.ViewModels
                             string c1 = row.Col1 == prevCol1 ? "" : row.Col1;
                             string c2 = (row.Col1 == prevCol1 && row.Col2 == prevCol2) ? "" : row.Col2;
 
-                            // ✅ VisibleSideStyle 적용, 폰트 크기 9
+                            // VisibleSideStyle 적용, 폰트 크기 9
                             table.Cell().Element(VisibleSideStyle).Text(c1).FontSize(9);
                             table.Cell().Element(VisibleSideStyle).Text(c2).FontSize(9).LetterSpacing(-0.1f);
                             table.Cell().Element(VisibleSideStyle).Text(row.Col3).FontSize(9).LetterSpacing(-0.1f);
@@ -152,7 +152,7 @@ namespace Chicklist.ViewModels
                             prevCol2 = row.Col2;
                         }
 
-                        // ✅ VisibleSideLastStyle 적용
+                        // VisibleSideLastStyle 적용
                         table.Cell().Element(VisibleSideLastStyle).Text("");
                         table.Cell().Element(VisibleSideLastStyle).Text("");
                         table.Cell().Element(VisibleSideLastStyle).Text("");
@@ -201,7 +201,7 @@ namespace Chicklist.ViewModels
             .BorderRight(.5f)
             .PaddingHorizontal(5).PaddingVertical(2)
             .AlignLeft()
-            .AlignTop();   // ✅ 상단 정렬 유지(겹침 방지)
+            .AlignTop();   // 상단 정렬 유지(겹침 방지)
 
         // → 항목 끝 셀: 좌우와 아래 테두리
         private IContainer VisibleSideLastStyle(IContainer container) => container

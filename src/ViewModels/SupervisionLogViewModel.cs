@@ -25,13 +25,13 @@ namespace Chicklist.ViewModels
         public string CurrentProjectName => _currentProject?.ProjectName ?? "프로젝트 정보 없음";
 
         // 데이터 컬렉션
-        [ObservableProperty] private ObservableCollection<LogItemModel> _logItemsView = new();
+        [ObservableProperty] private ObservableCollection<LogItemModel> _logItems = new();
         [ObservableProperty] private ObservableCollection<string> _weatherList = new();
         
         // 선택된 아이템
         [ObservableProperty] private LogItemModel? _selectedLogItem;
 
-        // [추가] 필터링 해금용 공종(동) 라스트 목록 및 선택값
+        // 필터링 해금용 공종(동) 라스트 목록 및 선택값
         [ObservableProperty] private ObservableCollection<string> _dongFilters = new();
         [ObservableProperty] private string? _selectedDongFilter;
 
@@ -40,9 +40,9 @@ namespace Chicklist.ViewModels
         {
             _currentProject = project;
             _repo = new TradeRepository(null);
-            _setupRepository = new SetupRepository(null); // [추가]
+            _setupRepository = new SetupRepository(null);
 
-            LogItemsGroupedView = CollectionViewSource.GetDefaultView(LogItemsView);
+            LogItemsGroupedView = CollectionViewSource.GetDefaultView(LogItems);
 
             LoadInitialData();
             ConfigureView();
@@ -96,7 +96,7 @@ namespace Chicklist.ViewModels
         {
             try
             {
-                LogItemsView.Clear();
+                LogItems.Clear();
                 var logs = _repo.GetSupervisionLogList(_currentProject.ProjectId);
 
                 foreach (var item in logs)
@@ -117,11 +117,11 @@ namespace Chicklist.ViewModels
                     }
                     else { item.BuildingName = "미지정"; }
 
-                    LogItemsView.Add(item);
+                    LogItems.Add(item);
                 }
 
-                // [추가] 로드된 일지 목록들에서 고유한 Dong 이름(BuildingName)만 추출하여 필터 ComboBox에 채움
-                var uniqueDongNames = LogItemsView
+                // 로드된 일지 목록들에서 고유한 Dong 이름(BuildingName)만 추출하여 필터 ComboBox에 채움
+                var uniqueDongNames = LogItems
                     .Select(x => x.BuildingName)
                     .Where(d => !string.IsNullOrWhiteSpace(d) && d != "미지정")
                     .Distinct()
@@ -229,9 +229,9 @@ namespace Chicklist.ViewModels
         [RelayCommand]
         private void PrintLog()
         {
-            var targetsToPrint = LogItemsView.Where(x => x.IsSelected)
-                                             .OrderBy(x => x.IssuedDate)
-                                             .ToList();
+            var targetsToPrint = LogItems.Where(x => x.IsSelected)
+                                         .OrderBy(x => x.IssuedDate)
+                                         .ToList();
 
             var optionWin = new PrinterPreLogWindow { Owner = GetActiveWindow() };
             if (optionWin.ShowDialog() != true) return;
@@ -247,12 +247,12 @@ namespace Chicklist.ViewModels
             {
                 if (optionWin.IsAllSelected)
                 {
-                    finalTargets = LogItemsView.OrderBy(x => x.IssuedDate).ToList();
+                    finalTargets = LogItems.OrderBy(x => x.IssuedDate).ToList();
                 }
                 else
                 {
                     // 전체가 아닌 기간 선택이라면 날짜 필터링
-                    finalTargets = LogItemsView
+                    finalTargets = LogItems
                         .Where(x => DateTime.TryParse(x.IssuedDate, out DateTime d) && 
                                d.Date >= optionWin.DateFrom.Date && d.Date <= optionWin.DateTo.Date)
                         .OrderBy(x => x.IssuedDate).ToList();
@@ -275,7 +275,7 @@ namespace Chicklist.ViewModels
                 foreach (var item in items)
                 {
                     item.LinkedTrades = _repo.GetLinkedTrades(item.LogId);
-                    item.UserCLTrades = _repo.GetUserTrades(item.LogId); // [추가] 양식 결과 파일 기록된 사용자 직접항목 로드
+                    item.UserCLTrades = _repo.GetUserTrades(item.LogId); // 양식 결과 파일 기록된 사용자 직접항목 로드
                     if (item.DongId > 0)
                     {
                         item.BuildingName = _repo.GetDongNameById(item.DongId);
@@ -352,7 +352,7 @@ namespace Chicklist.ViewModels
 
         private List<LogItemModel> GetSelectedTargets()
         {
-            var checkedItems = LogItemsView.Where(x => x.IsSelected).ToList();
+            var checkedItems = LogItems.Where(x => x.IsSelected).ToList();
             if (!checkedItems.Any() && SelectedLogItem != null)
             {
                 checkedItems.Add(SelectedLogItem);

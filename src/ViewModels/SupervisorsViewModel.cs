@@ -156,9 +156,7 @@ namespace Chicklist.ViewModels
 
             try
             {
-                int supervisorId = CurrentSupervisor.Id;
-                
-                _supervisorDataAccess.SoftDeleteSupervisor(supervisorId);
+                _supervisorDataAccess.SoftDeleteSupervisor(CurrentSupervisor.Id);
                 _disciplineDataAccess.SoftDeleteByProjectId(_currentProjectId);
 
                 AllDisciplineSupervisors.Clear();

@@ -53,10 +53,9 @@ namespace Chicklist.ViewModels
 
         public TradeChecklistViewModel(ProjectModel selectedProject)
         {
-            // DbPath 생성자(string?) 모호성을 해결하기 위해 null 명시적 형변환 적용
             _currentProject = selectedProject;
-            _repo = new TradeRepository((null as string)!);
-            _setupRepository = new SetupRepository((null as string)!);
+            _repo = new TradeRepository(null);
+            _setupRepository = new SetupRepository(null);
 
             TradeItemsView = CollectionViewSource.GetDefaultView(TradeItems);
             ConfigureView();

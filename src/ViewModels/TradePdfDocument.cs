@@ -204,7 +204,7 @@ namespace Chicklist.ViewModels
                                 if (i == 0 || (items[i-1].WorkTypeName ?? "기본업무") != currWork) {
                                     uint workRowSpan = 0;
                                     for (int k = i; k < items.Count; k++) { if ((items[k].WorkTypeName ?? "기본업무") != currWork) break; workRowSpan++; }
-                                    table.Cell().RowSpan(workRowSpan).Element(DataStyle).AlignCenter().Text(isBasicWork ? "기본\n업무" : "기본외\n업무").FontSize(isBasicWork ? 9 : 9).LetterSpacing(-0.1f); 
+                                    table.Cell().RowSpan(workRowSpan).Element(DataStyle).AlignCenter().Text(isBasicWork ? "기본\n업무" : "기본외\n업무").FontSize(9).LetterSpacing(-0.1f); 
                                 }
 
                                 if (i == 0 || (items[i-1].ContentCategoryName ?? "-") != currCat || (items[i-1].WorkTypeName ?? "기본업무") != currWork) {
@@ -229,13 +229,13 @@ namespace Chicklist.ViewModels
                         {
                             table.ColumnsDefinition(cols => { cols.ConstantColumn(80); cols.RelativeColumn(); cols.ConstantColumn(80); cols.ConstantColumn(140); });
                             table.Cell().RowSpan(2).Element(HeaderStyle).Text("시공자점검일"); 
-                            table.Cell().RowSpan(2).Element(ValueStyle).AlignCenter().AlignMiddle().Text(ff(firstInGroup.ContractorCheckDate));
+                            table.Cell().RowSpan(2).Element(ValueStyle).AlignCenter().AlignMiddle().Text(FormatCheckDate(firstInGroup.ContractorCheckDate));
                             table.Cell().Element(HeaderStyle).MinHeight(18).PaddingVertical(1).Column(c => { c.Item().AlignCenter().Text("총괄 시공 책임자").FontSize(8).LineHeight(1.0f); c.Item().AlignCenter().Text("(또는 현장관리인)").FontSize(6).LineHeight(1.0f); });
                             table.Cell().Element(ValueStyle).MinHeight(18).PaddingRight(5).AlignRight().AlignMiddle().Text(firstInGroup.ContractorResponsiblePerson + "   (인)").FontSize(8);
                             table.Cell().Element(HeaderStyle).MinHeight(18).AlignCenter().AlignMiddle().Text("공종별 시공 관리자").FontSize(8);
                             table.Cell().Element(ValueStyle).MinHeight(18).PaddingRight(5).AlignRight().AlignMiddle().Text(firstInGroup.ManagerName + "   (인)").FontSize(8);
                             table.Cell().RowSpan(2).Element(HeaderStyle).Text("감리자점검일"); 
-                            table.Cell().RowSpan(2).Element(ValueStyle).AlignCenter().AlignMiddle().Text(ff(firstInGroup.SupervisorCheckDate));
+                            table.Cell().RowSpan(2).Element(ValueStyle).AlignCenter().AlignMiddle().Text(FormatCheckDate(firstInGroup.SupervisorCheckDate));
                             table.Cell().Element(HeaderStyle).MinHeight(18).AlignCenter().AlignMiddle().Text("총괄 감리 책임자").FontSize(8);
                             table.Cell().Element(ValueStyle).MinHeight(18).PaddingRight(5).AlignRight().AlignMiddle().Text(firstInGroup.TotalSupervisorName + "   (인)").FontSize(8);
                             table.Cell().Element(HeaderStyle).MinHeight(18).PaddingVertical(1).Column(c => { c.Item().AlignCenter().Text("건축사보").FontSize(8).LineHeight(1.0f); c.Item().AlignCenter().Text("(공종별 감리 책임자)").FontSize(6).LineHeight(1.0f); });
@@ -257,7 +257,7 @@ namespace Chicklist.ViewModels
         private static IContainer DataStyle(IContainer container) => container.Border(0.5f).AlignMiddle().PaddingVertical(5);
         private static IContainer ValueStyle(IContainer container) => container.Border(0.5f).PaddingLeft(5).AlignMiddle();
         
-        internal static string ff(string date) {
+        internal static string FormatCheckDate(string date) {
             if (!DateTime.TryParse(date, out var dt)) return "    년    월    일";
             return dt.ToString("yyyy 년  MM 월  dd 일");
         }
