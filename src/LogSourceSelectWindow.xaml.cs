@@ -22,12 +22,12 @@ namespace Chicklist
         public DateTime SelectedDate { get; set; } = DateTime.Today;
         public List<TradeGroupModel> SelectedGroups { get; private set; } = new List<TradeGroupModel>();
 
-        // 🟢 [핵심 수정] 생성자에서 projectId를 반드시 받아와야 합니다.
+        // 생성자에서 projectId를 반드시 받아와야 합니다.
         public LogSourceSelectWindow(List<TradeGroupModel> unmappedGroups, int projectId)
         {
             InitializeComponent();
 
-            _projectId = projectId; // 🔥 할당
+            _projectId = projectId;
             _repo = new TradeRepository();
 
             UnmappedGroups = unmappedGroups;
@@ -47,7 +47,7 @@ namespace Chicklist
 
             string selectedDateString = SelectedDate.ToString("yyyy-MM-dd");
 
-            // 2. 🟢 [핵심] 중복 생성 방지 로직
+            // 2. 중복 생성 방지 로직
             if (_repo.IsLogExistsByDate(_projectId, selectedDateString))
             {
                 // CustomMessageBox를 사용하여 아름다운 경고창 표시
@@ -60,7 +60,7 @@ namespace Chicklist
             }
 
         // --------------------------------------------------------
-        // 🟢 [핵심] '체크됨(IsSelected)' 속성만 체크하여 선택된 공종을 찾습니다.
+        // '체크됨(IsSelected)' 속성만 체크하여 선택된 공종을 찾습니다.
         SelectedGroups = UnmappedGroups.Where(x => x.IsSelected).ToList();
 
             if (!SelectedGroups.Any())

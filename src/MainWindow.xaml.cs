@@ -15,8 +15,7 @@ public partial class MainWindow : Window
     {
         if (sender is not DataGrid grid || grid.SelectedItem is null) return;
 
-        var src = e.OriginalSource as DependencyObject;
-        var row = this.FindVisualParent<DataGridRow>(src);
+        var row = this.FindVisualParent<DataGridRow>(e.OriginalSource as DependencyObject);
         if (row != null && row.IsSelected && row.DataContext == grid.SelectedItem)
         {
             grid.SelectedItem = null;

@@ -12,7 +12,7 @@ public partial class PrinterPreLogWindow : Window, INotifyPropertyChanged
     public DateTime DateFrom { get; set; } = DateTime.Today;
     public DateTime DateTo { get; set; } = DateTime.Today;
 
-    // 🟢 추가: 번호 표시 여부 속성
+    // 번호 표시 여부 속성
     public bool ShowDocNumber { get; set; } = true; // 문서번호 기본 표시
     public bool ShowPageNumber { get; set; } = true; // 페이지 번호 기본 표시
 
@@ -34,7 +34,7 @@ public partial class PrinterPreLogWindow : Window, INotifyPropertyChanged
     {
         InitializeComponent();
 
-        // 🟢 [중요] 바인딩 소스를 이 윈도우 자신으로 설정
+        // 바인딩 소스를 이 윈도우 자신으로 설정
         this.DataContext = this;
     }
 

@@ -17,42 +17,42 @@ namespace Chicklist
 
         private void ProjectMGR_Loaded(object sender, RoutedEventArgs e)
         {
-            // 🟢 [추가] ViewModel의 창 닫기 신호(Action)를 구독합니다.
+            // ViewModel의 창 닫기 신호(Action)를 구독합니다.
             if (DataContext is ProjectOverviewViewModel vm)
             {
                 vm.RequestClose += OnRequestClose;
                 vm.RequestOpenSupervisors += OnRequestOpenSupervisors;
                 vm.RequestOpenContractors += OnRequestOpenContractors;
-                vm.RequestRefreshDongs += OnRequestRefreshDongs; // 🟢 [수정] 명칭 통일 (RequestRefreshDongs)
+                vm.RequestRefreshDongs += OnRequestRefreshDongs;
             }
         }
 
-        // 🟢 ViewModel이 "창 닫아!" 라고 명령하면 실행됨
+        // ViewModel이 "창 닫아!" 라고 명령하면 실행됨
         private void OnRequestClose()
         {
             this.Close();
         }
 
-        // 🟢 [수정] 항목선정 버튼 클릭 시 모달로 열기
+        // 항목선정 버튼 클릭 시 모달로 열기
         private void OnRequestOpenSupervisors(int projectId)
         {
             // 열려고 하는 SupervisorsWindow에게 projectId를 전달
             var window = new SupervisorsWindow(projectId);
 
-            // 🔥 핵심: 부모 창(ProjectMGR)을 지정하여 트리 간섭 방지
+            // 부모 창(ProjectMGR)을 지정하여 트리 간섭 방지
             window.Owner = this;
 
             // 모달 실행
             window.ShowDialog();
         }
 
-        // 🟢 [수정] 시공사 등록 버튼 클릭 시 모달로 열기
+        // 시공사 등록 버튼 클릭 시 모달로 열기
         private void OnRequestOpenContractors(int projectId)
         {
             // 열려고 하는 BuilderManager에게 projectId를 전달
             var window = new BuilderManager(projectId);
 
-            // 🔥 핵심: 부모 창(ProjectMGR)을 지정하여 트리 간섭 방지
+            // 부모 창(ProjectMGR)을 지정하여 트리 간섭 방지
             window.Owner = this;
 
             // 모달 실행
@@ -60,7 +60,7 @@ namespace Chicklist
         }
 
 
-        // 🟢 ViewModel이 "동 정보 바뀌었으니 갱신해!" 라고 명령하면 실행됨
+        // ViewModel이 "동 정보 바뀌었으니 갱신해!" 라고 명령하면 실행됨
         // (UI는 ViewModel을 직접 건드리지 않음 -> DB 다시 뒤적거리지 않음 -> 가벼움)
         private void OnRequestRefreshDongs()
         {
@@ -70,7 +70,7 @@ namespace Chicklist
             cvs?.View.Refresh();
         }
 
-        // 🟢 메모리 누수 방지 (창이 닫히면 구독 해제)
+        // 메모리 누수 방지 (창이 닫히면 구독 해제)
         protected override void OnClosed(EventArgs e)
         {
             if (DataContext is ProjectOverviewViewModel vm)
@@ -78,12 +78,12 @@ namespace Chicklist
                 vm.RequestClose -= OnRequestClose;
                 vm.RequestOpenSupervisors -= OnRequestOpenSupervisors;
                 vm.RequestOpenContractors -= OnRequestOpenContractors;
-                vm.RequestRefreshDongs -= OnRequestRefreshDongs; // 🟢 [수정] 명칭 통일
+                vm.RequestRefreshDongs -= OnRequestRefreshDongs;
             }
             base.OnClosed(e);
         }
 
-        // 🟢 [핵심] ActiveDongs(Grid용)에 대한 필터
+        // ActiveDongs(Grid용)에 대한 필터
         private void DongsFilter_Filter(object sender, FilterEventArgs e)
         {
             if (e.Item is DongInfoModel dong)

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 
 namespace Chicklist
 {
-    // 🟢 [핵심] 데이터 전달용 클래스
+    // 데이터 전달용 클래스
     public class StepPrintOptions
     {
         public bool ShowDocNum { get; set; }

@@ -29,8 +29,7 @@ namespace Chicklist
                 if (File.Exists(_pdfPath))
                 {
                     // file:/// 형식의 절대 경로로 PDF 로드
-                    string url = new Uri(_pdfPath).AbsoluteUri;
-                    pdfWebView.CoreWebView2.Navigate(url);
+                    pdfWebView.CoreWebView2.Navigate(new Uri(_pdfPath).AbsoluteUri);
                 }
                 else
                 {

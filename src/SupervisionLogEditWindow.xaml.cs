@@ -11,7 +11,7 @@ public partial class SupervisionLogEditWindow : Window
     {
         InitializeComponent();
 
-        // ✨ [중요] weatherList를 ViewModel에 함께 넘겨줍니다.
+        // weatherList를 ViewModel에 함께 넘겨줍니다.
         this.DataContext = new SupervisionLogEditViewModel(item, weatherList, projectId, projectName);
     }
 }

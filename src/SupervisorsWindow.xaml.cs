@@ -5,7 +5,7 @@ namespace Chicklist
 {
     public partial class SupervisorsWindow : Window
     {
-        // 🟢 [수정] 파라미터 없는 생성자 제거, projectId를 반드시 받도록 원천 통제
+        // 파라미터 없는 생성자 제거, projectId를 반드시 받도록 원천 통제
         public SupervisorsWindow(int projectId)
         {
             InitializeComponent();
