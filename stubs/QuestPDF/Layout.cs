@@ -2,6 +2,7 @@
 // Every element can measure itself for a width, draw itself into a rectangle, and split itself into the part
 // that fits a page and the rest (Column between items, Table between rows, text between lines; others whole).
 using PdfSharp.Drawing;
+using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
 
 namespace QuestPDF.Drawing
@@ -117,7 +118,7 @@ namespace QuestPDF.Drawing
     internal class BorderElement : Container
     {
         internal float Left, Top, Right, Bottom;
-        internal string Color = "#000000";
+        internal string Color = Colors.Black;
 
         internal override void Draw(Ctx ctx, XRect r)
         {
@@ -279,7 +280,7 @@ namespace QuestPDF.Drawing
     internal class RowElement : Element
     {
         private readonly List<(Container Slot, bool Constant, float Size)> _items = new();
-        internal override IEnumerable<Element> Children => _items.Select(i => (Element)i.Slot);
+        internal override IEnumerable<Element> Children => _items.Select(i => i.Slot);
 
         internal IContainer Add(bool constant, float size)
         {
