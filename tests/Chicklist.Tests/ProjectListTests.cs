@@ -6,7 +6,7 @@ namespace Chicklist.Tests
 {
     public class ProjectListTests
     {
-        // J1: 첫 시작에 스키마로 만든 데이터베이스에서, 저장한 프로젝트가 메인 창 목록에 나온다.
+        // 첫 시작에 스키마로 만든 데이터베이스에서, 저장한 프로젝트가 메인 창 목록에 나온다.
         [Fact]
         public void SavedProjectIsListedOnTheCreatedDatabase()
         {

@@ -42,16 +42,16 @@ namespace Chicklist.Tests
             return project;
         }
 
-        // J2: 새 프로젝트와 동 두 개를 저장하면 LoadProject 가 값, 날짜, 동을 그대로 돌려준다.
+        // 새 프로젝트와 동 두 개를 저장하면 LoadProject 가 값, 날짜, 동을 그대로 돌려준다.
         [Fact]
-        public void J2_NewProjectWithDongsIsSavedAndLoaded()
+        public void NewProjectWithDongsIsSavedAndLoaded()
         {
             var repo = new ProjectRepository();
-            var saved = SaveNewProject(repo, "J2 신규 현장");
+            var saved = SaveNewProject(repo, "신규 현장");
 
             var p = repo.LoadProject(saved.ProjectId);
 
-            Assert.Equal("J2 신규 현장", p.ProjectName);
+            Assert.Equal("신규 현장", p.ProjectName);
             Assert.Equal("001", p.PermitNumber);
             Assert.Equal("10.50", p.TotalArea);
             Assert.Equal("철근콘크리트조", p.MainStructure);
@@ -67,15 +67,15 @@ namespace Chicklist.Tests
             Assert.All(p.Dongs, d => Assert.Equal(saved.ProjectId, d.ProjectId));
         }
 
-        // J2 규칙: 수정은 같은 행을 고치고, 삭제 표시된 동은 다시 불러오지 않으며, 삭제된 프로젝트는 목록에서 빠진다.
+        // 수정은 같은 행을 고치고, 삭제 표시된 동은 다시 불러오지 않으며, 삭제된 프로젝트는 목록에서 빠진다.
         [Fact]
-        public void J2_EditUpdatesInPlaceAndSoftDeletesHide()
+        public void EditUpdatesInPlaceAndSoftDeletesHide()
         {
             var repo = new ProjectRepository();
-            int id = SaveNewProject(repo, "J2 수정 전").ProjectId;
+            int id = SaveNewProject(repo, "수정 전").ProjectId;
 
             var p = repo.LoadProject(id);
-            p.ProjectName = "J2 수정 후";
+            p.ProjectName = "수정 후";
             p.Dongs[0].DongName = "101동(변경)";
             p.Dongs[1].IsDeleted = 1;                       // RemoveDong
             repo.SaveDongList(id, p.Dongs);
@@ -83,7 +83,7 @@ namespace Chicklist.Tests
             Assert.Equal(id, repo.SaveProject(p));
 
             var reloaded = repo.LoadProject(id);
-            Assert.Equal("J2 수정 후", reloaded.ProjectName);
+            Assert.Equal("수정 후", reloaded.ProjectName);
             Assert.Equal(1, reloaded.DongCount);
             var dong = Assert.Single(reloaded.Dongs);
             Assert.Equal("101동(변경)", dong.DongName);
@@ -94,12 +94,12 @@ namespace Chicklist.Tests
             Assert.DoesNotContain(repo.LoadProjectList(), x => x.ProjectId == id);
         }
 
-        // J3: 상태가 진행 <-> 종료로 바뀌어 목록에 보이고, 없는 프로젝트는 false.
+        // 상태가 진행 <-> 종료로 바뀌어 목록에 보이고, 없는 프로젝트는 false.
         [Fact]
-        public void J3_StatusSwitchesAndUnknownProjectFails()
+        public void StatusSwitchesAndUnknownProjectFails()
         {
             var repo = new ProjectRepository();
-            int id = repo.SaveProject(new ProjectModel { ProjectName = "J3 상태 현장" });
+            int id = repo.SaveProject(new ProjectModel { ProjectName = "상태 현장" });
 
             Assert.True(repo.UpdateProjectStatus(id, "종료"));
             Assert.Equal("종료", repo.LoadProjectList().Single(x => x.ProjectId == id).Status);
@@ -109,11 +109,11 @@ namespace Chicklist.Tests
             Assert.False(repo.UpdateProjectStatus(-1, "종료"));
         }
 
-        // J4: SupervisorsViewModel.Save 순서: SaveSupervisor -> SaveAllDisciplineSupervisors, 다시 저장하면 같은 Id 를 고친다.
+        // SupervisorsViewModel.Save 순서: SaveSupervisor -> SaveAllDisciplineSupervisors, 다시 저장하면 같은 Id 를 고친다.
         [Fact]
-        public void J4_SupervisorAndDisciplineSupervisorsAreSavedAndUpdated()
+        public void SupervisorAndDisciplineSupervisorsAreSavedAndUpdated()
         {
-            int pid = new ProjectRepository().SaveProject(new ProjectModel { ProjectName = "J4 감리자 현장" });
+            int pid = new ProjectRepository().SaveProject(new ProjectModel { ProjectName = "감리자 현장" });
             var supDA = new SupervisorDataAccess();
             var discDA = new DisciplineSupervisorDataAccess();
 
@@ -141,12 +141,12 @@ namespace Chicklist.Tests
             Assert.Equal(new DateTime(2024, 6, 30), d.SupervisionEndDate);
         }
 
-        // J4 규칙: 추가 후 삭제한 새 행은 넣지 않고, 삭제 표시는 저장되어 빠지며, 전체 삭제는 프로젝트의 모든 행을 숨긴다.
+        // 추가 후 삭제한 새 행은 넣지 않고, 삭제 표시는 저장되어 빠지며, 전체 삭제는 프로젝트의 모든 행을 숨긴다.
         [Fact]
-        public void J4_SoftDeletesLeaveDeletedRowsOut()
+        public void SoftDeletesLeaveDeletedRowsOut()
         {
             var repo = new ProjectRepository();
-            int pid = repo.SaveProject(new ProjectModel { ProjectName = "J4 삭제 현장" });
+            int pid = repo.SaveProject(new ProjectModel { ProjectName = "감리자 삭제 현장" });
             var supDA = new SupervisorDataAccess();
             var discDA = new DisciplineSupervisorDataAccess();
 
@@ -170,11 +170,11 @@ namespace Chicklist.Tests
             Assert.Empty(repo.GetDisciplineSupervisors(pid));
         }
 
-        // J5: BuilderManagerViewModel.Save(SaveContractor -> 관리자마다 SaveDisciplineManager)와 LoadContractors 의 읽기.
+        // BuilderManagerViewModel.Save(SaveContractor -> 관리자마다 SaveDisciplineManager)와 LoadContractors 의 읽기.
         [Fact]
-        public void J5_ContractorAndManagersAreSavedAndReadBackWithRightIds()
+        public void ContractorAndManagersAreSavedAndReadBackWithRightIds()
         {
-            int pid = new ProjectRepository().SaveProject(new ProjectModel { ProjectName = "J5 시공자 현장" });
+            int pid = new ProjectRepository().SaveProject(new ProjectModel { ProjectName = "시공자 현장" });
             var repo = new ContractorRepository(null);
 
             var contractor = new ContractorModel { ProjectId = pid, ContractorName = "다라건설", RegistrationNumber = "R-7", ResponsiblePerson = "정시공",
@@ -198,11 +198,11 @@ namespace Chicklist.Tests
             Assert.Equal(30, m.DurationDays);
         }
 
-        // J5 규칙: 관리자 하나만 지우면 그 행만 빠지고, 시공자 삭제는 그 관리자들도 숨긴다.
+        // 관리자 하나만 지우면 그 행만 빠지고, 시공자 삭제는 그 관리자들도 숨긴다.
         [Fact]
-        public void J5_SoftDeletesHideManagerAndContractorWithItsManagers()
+        public void SoftDeletesHideManagerAndContractorWithItsManagers()
         {
-            int pid = new ProjectRepository().SaveProject(new ProjectModel { ProjectName = "J5 삭제 현장" });
+            int pid = new ProjectRepository().SaveProject(new ProjectModel { ProjectName = "시공자 삭제 현장" });
             var repo = new ContractorRepository(null);
             var contractor = new ContractorModel { ProjectId = pid, ContractorName = "마바건설" };
             repo.SaveContractor(contractor);

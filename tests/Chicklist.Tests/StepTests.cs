@@ -44,7 +44,7 @@ namespace Chicklist.Tests
             }
         }
 
-        // J9: 단계 항목을 불러와 결과를 저장하면 목록에 동·단계·기간·검토내용과 함께 나오고, 다른 감리구분 행은 빠진다.
+        // 단계 항목을 불러와 결과를 저장하면 목록에 동·단계·기간·검토내용과 함께 나오고, 다른 감리구분 행은 빠진다.
         [Fact]
         public void EntrySavesStageItemsAndListsThem()
         {
@@ -85,7 +85,7 @@ namespace Chicklist.Tests
             Assert.Equal(items.Count + 1, _repo.GetCLStepItems(pid).Count);
         }
 
-        // J10: 그룹을 다시 읽고, 문서번호를 정리하고, 삭제한다.
+        // 그룹을 다시 읽고, 문서번호를 정리하고, 삭제한다.
         [Fact]
         public void GroupIsReadRenumberedAndDeleted()
         {
@@ -159,7 +159,7 @@ namespace Chicklist.Tests
             Assert.All(left, x => Assert.Equal("102동", x.DongName));
         }
 
-        // J11: 감리대장, 체크리스트, 통합 출력 PDF에 공사명·단계명·검토내용이 한글로 들어간다.
+        // 감리대장, 체크리스트, 통합 출력 PDF에 공사명·단계명·검토내용이 한글로 들어간다.
         [Theory]
         [InlineData("Log")]
         [InlineData("Checklist")]

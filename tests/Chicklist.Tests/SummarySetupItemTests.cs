@@ -9,7 +9,7 @@ namespace Chicklist.Tests
 {
     public class SummarySetupItemTests
     {
-        // J15: 저장한 프로젝트·감리자·건축사보·시공자·관리자를 Print 와 같은 순서로 읽어 총괄표 PDF 에 쓴다.
+        // 저장한 프로젝트·감리자·건축사보·시공자·관리자를 Print 와 같은 순서로 읽어 총괄표 PDF 에 쓴다.
         [Fact]
         public void SummaryPdfHoldsProjectSupervisorsAndContractor()
         {
@@ -48,7 +48,7 @@ namespace Chicklist.Tests
                 Assert.Contains(expected, text);
         }
 
-        // J17: 설정 창의 LoadSetup -> SaveSetup. 빈 표는 null, 첫 저장은 INSERT, 다음 저장은 같은 행 UPDATE.
+        // 설정 창의 LoadSetup -> SaveSetup. 빈 표는 null, 첫 저장은 INSERT, 다음 저장은 같은 행 UPDATE.
         [Fact]
         public void SetupIsInsertedThenUpdatedAndLoadedBack()
         {
@@ -95,7 +95,7 @@ namespace Chicklist.Tests
             }
         }
 
-        // J18: 항목 관리 창의 Load* -> 한 트랜잭션의 SaveStepItems / SaveTradeItems / SaveWeatherInfo -> Load*
+        // 항목 관리 창의 Load* -> 한 트랜잭션의 SaveStepItems / SaveTradeItems / SaveWeatherInfo -> Load*
         [Fact]
         public void ItemManagerSavesStepTradeAndWeatherInOneTransaction()
         {

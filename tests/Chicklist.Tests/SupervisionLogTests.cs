@@ -76,7 +76,7 @@ namespace Chicklist.Tests
             Assert.True((bool)t.GetMethod("SaveLogAndTrades", f).Invoke(vm, null));
         }
 
-        // J12: 일지에 연결되지 않은 공종 그룹(날짜 x 공종)을 골라 일지를 만들고, 고른 것이 없으면 빈 일지를 만든다.
+        // 일지에 연결되지 않은 공종 그룹(날짜 x 공종)을 골라 일지를 만들고, 고른 것이 없으면 빈 일지를 만든다.
         [Fact]
         public void CreateLogsFromUnmappedTradeGroupsOrEmpty()
         {
@@ -112,7 +112,7 @@ namespace Chicklist.Tests
             Assert.True(_repo.IsLogExistsByDate(p.ProjectId, D3));
         }
 
-        // J13: 목록, 수정 저장, 삭제, 문서번호 정리
+        // 목록, 수정 저장, 삭제, 문서번호 정리
         [Fact]
         public void ListEditDeleteAndRenumberLogs()
         {
@@ -157,7 +157,7 @@ namespace Chicklist.Tests
             Assert.Equal(new[] { (D1, Num(1)), (D3, Num(2)) }, renumbered.Select(l => (l.IssuedDate, l.DocumentNumber)));
         }
 
-        // J14: 일지 한 건이 한 페이지, 공사명·날씨·특기사항·지적사항·공종 줄, 문서번호는 선택에 따라
+        // 일지 한 건이 한 페이지, 공사명·날씨·특기사항·지적사항·공종 줄, 문서번호는 선택에 따라
         [Fact]
         public void LogReportPrintsOneLogPerPage()
         {
@@ -210,7 +210,7 @@ namespace Chicklist.Tests
             Assert.DoesNotContain(Pages(false), pg => pg.Contains(items[0].DocumentNumber) || pg.Contains(items[1].DocumentNumber));
         }
 
-        // 규칙: 이미 일지에 등록된 공종(J6 '감리일지 등록')과 삭제된 공종, 다른 프로젝트의 공종은 미연결 목록에 없다
+        // 이미 일지에 등록된 공종('감리일지 등록')과 삭제된 공종, 다른 프로젝트의 공종은 미연결 목록에 없다
         [Fact]
         public void UnmappedGroupsLeaveOutLoggedDeletedAndOtherProjectsTrades()
         {
@@ -229,7 +229,7 @@ namespace Chicklist.Tests
             Assert.False(_repo.IsLogExistsByDate(other.ProjectId, D1));
         }
 
-        // 규칙: 문서번호 정리 뒤 새 일지는 같은 접두어로 번호를 이어 받는다 (설정이 없을 때도 'NON')
+        // 문서번호 정리 뒤 새 일지는 같은 접두어로 번호를 이어 받는다 (설정이 없을 때도 'NON')
         [Fact]
         public void NewLogAfterRenumberingContinuesTheNumbers()
         {

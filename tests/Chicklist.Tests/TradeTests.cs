@@ -44,7 +44,7 @@ namespace Chicklist.Tests
             }).ToList();
         }
 
-        // J6: 트리에서 고른 공종의 항목을 판정해 일지 연동으로 저장하면, 목록·일지 매핑·문서순번·트리 건수에 나온다.
+        // 트리에서 고른 공종의 항목을 판정해 일지 연동으로 저장하면, 목록·일지 매핑·문서순번·트리 건수에 나온다.
         [Fact]
         public void EntrySavesItemsAndMapsThemToOneLog()
         {
@@ -86,7 +86,7 @@ namespace Chicklist.Tests
             Assert.Equal(4, _repo.GetTradeItemsByProjectId(p.ProjectId).Count);
         }
 
-        // J7: 그룹을 불러와 다시 저장하면 같은 행이 갱신되고 DocumentSeq·일자·담당자가 유지된다. 삭제는 숨기고, 정리는 번호를 다시 매긴다.
+        // 그룹을 불러와 다시 저장하면 같은 행이 갱신되고 DocumentSeq·일자·담당자가 유지된다. 삭제는 숨기고, 정리는 번호를 다시 매긴다.
         [Fact]
         public void EditUpdatesTheGroupInPlaceThenDeleteAndRenumber()
         {
@@ -124,7 +124,7 @@ namespace Chicklist.Tests
             Assert.Equal(("TST-공종-001", 1), (renumbered.DocumentNumber, renumbered.DocumentSeq));
         }
 
-        // J8: 감리대장, 체크리스트, 둘을 합친 PDF에 제목과 한글 검사항목이 글자로 들어간다.
+        // 감리대장, 체크리스트, 둘을 합친 PDF에 제목과 한글 검사항목이 글자로 들어간다.
         [Fact]
         public void ReportsWriteTheItemsInKorean()
         {
